@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+
+using UnityEngine;
+
+using ClientSDK.Utils;
+
+public class LocalNotificationRegistry
+{
+    public class NotificationType : IntegerEnum
+    {
+        public static readonly NotificationType NONE = new NotificationType(0, "NONE");
+        public static readonly NotificationType D1 = new NotificationType(1, "D1");
+        public static readonly NotificationType D2 = new NotificationType(2, "D2");
+        public static readonly NotificationType D3 = new NotificationType(3, "D3");
+        public static readonly NotificationType D4 = new NotificationType(4, "D4");
+        public static readonly NotificationType D5 = new NotificationType(5, "D5");
+        public static readonly NotificationType D6 = new NotificationType(6, "D6");
+        public static readonly NotificationType D7 = new NotificationType(7, "D7");
+        public static readonly NotificationType D2_RE = new NotificationType(8, "D2_RE");
+        public static readonly NotificationType D4_RE = new NotificationType(9, "D4_RE");
+        public static readonly NotificationType D7_RE = new NotificationType(10, "D7_RE");
+        public static readonly NotificationType Daily = new NotificationType(11, "Daily");
+        public static readonly NotificationType BiWeekly = new NotificationType(12, "BiWeekly");
+        public static readonly NotificationType Quests = new NotificationType(100, "Quests");
+        public static readonly NotificationType AvatarRecovery = new NotificationType(200, "AvatarRecovery");
+
+        private NotificationType(int key, string name) : base(key, name) { }
+
+        [JsonFx.Json.JsonFactoryMethod]
+        public new static NotificationType FindByKey(int key)
+        {
+            return FindByKey<NotificationType>(key);
+        }
+        
+        public new static NotificationType[] Values
+        {
+            get { return GetEnumValues<NotificationType>(); }
+        }
+    }
+
+    public enum LocalNotifications
+    {
+        NONE
+    }
+
+    public static void ScheduleNewUserDailies()
+    {
+    }
+
+    public static void ScheduleRecaptures()
+    {
+    }
+
+    public static void ScheduleDaily()
+    {
+   
+    }
+
+    public static void ScheduleBiWeekly()
+    {
+      
+    }
+
+    private const string TITLE = "Zombiens";
+    private const string LOG_KEY = "LocalNotificationLogKey";
+    private static Dictionary<string, long> _pendingNotifications = null;
+
+    public static void AddNotification(int id, string title, string message, DateTime scheduledFor, bool replace)
+    {
+    }
+    public static void AddNotification(NotificationType id, string title, string message, DateTime scheduledFor, bool replace)
+    {
+        AddNotification(id.Key, title, message, scheduledFor, replace);
+    }
+
+    public static List<string> GetSentNotifications()
+    {
+        var sentIds = new List<string>();
+        _pendingNotifications = GetPendingNotifs();
+
+        List<KeyValuePair<string, long>> sortedList = new List<KeyValuePair<string, long>>();
+
+        foreach (var p in _pendingNotifications)
+        {
+            if (sortedList.Count == 0)
+            {
+                sortedList.Add(p);
+            }
+            else
+            {
+                int at = sortedList.Count;
+                for (int i = 0; i < sortedList.Count; i++)
+                {
+                    if (sortedList[i].Value > p.Value)
+                    {
+                        at = i;
+                        break;
+                    }
+                }
+
+                if (at == sortedList.Count)
+                {
+                    sortedList.Add(p);
+                }
+                else
+                {
+                    sortedList.Insert(at, p);
+                }
+            }
+        }
+
+        foreach (var kvp in sortedList)
+        {
+            DateTime scheduledTime = new DateTime(kvp.Value);
+
+            if (DateTime.UtcNow > scheduledTime)
+            {
+                sentIds.Add(kvp.Key);
+            }
+        }
+
+        foreach (var sentId in sentIds)
+        {
+            _pendingNotifications.Remove(sentId);
+        }
+
+        LocalStorage.Instance.StoreObject(LOG_KEY, _pendingNotifications);
+
+        return sentIds;
+    }
+
+    private static void LogNotification(NotificationType type, DateTime scheduledFor)
+    {
+        _pendingNotifications = GetPendingNotifs();
+
+        if (_pendingNotifications.ContainsKey(type.ToString()))
+        {
+            _pendingNotifications[type.ToString()] = scheduledFor.Ticks;
+        }
+        else
+        {
+            _pendingNotifications.Add(type.ToString(), scheduledFor.Ticks);
+        }
+
+        LocalStorage.Instance.StoreObject(LOG_KEY, _pendingNotifications);
+    }
+
+    private static Dictionary<string, long> GetPendingNotifs()
+    {
+        if (_pendingNotifications == null)
+        {
+            if (LocalStorage.Instance.HasKey(LOG_KEY))
+            {
+                _pendingNotifications = LocalStorage.Instance.LoadObject<Dictionary<string, long>>(LOG_KEY);
+            }
+
+            if (_pendingNotifications == null)
+            {
+                _pendingNotifications = new Dictionary<string, long>();
+            }
+        }
+
+        return _pendingNotifications;
+    }
+
+    public static void CancelNotification(NotificationType notificationType)
+    {
+    }
+
+    public static void CancelNotification(int id)
+    {
+    }
+
+
+   
+}

@@ -1,0 +1,10 @@
+using System.Diagnostics;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+public class ReachabilityBinding
+{
+	public static void Init()
+	{
+	}
+}
