@@ -22,9 +22,9 @@ public static class BuildConfig
     private static Dictionary<BuildEnvironment, ConfigEntry> Configs = new Dictionary<BuildEnvironment, ConfigEntry>
     {
         { BuildEnvironment.Local, new ConfigEntry {
-            AssetServer = "http://assets-integration.backend.example/18/",
+            AssetServer = "http://localhost:9000/assets/",
             ApiServer = "http://localhost:9000/", 
-            MetricsUrl = "http://metrics-staging.backend.example/v2/metrics",
+            MetricsUrl = "http://localhost:9000/v2/metrics",
             FacebookAppId = "YOUR_FACEBOOK_DEV_APP_ID",
             FacebookProductsUrl = "http://assets-integration.backend.example/18/html/products/",
             FacebookNamespace = "zombiens-dev",
