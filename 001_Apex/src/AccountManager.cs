@@ -1,5 +1,3 @@
-using ClientSDK.Net;
-using ClientSDK.Net.Response;
 using ClientSDK.Utils;
 using System.Collections;
 using UnityEngine;

@@ -63,7 +63,7 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
 
     #region Leaderboards
 
-    public IAsyncOp GetScores(string leaderboardId, LeaderboardFilter filter)
+    public IAsyncOp GetScores(string leaderboardId, LeaderboardFilter filter = LeaderboardFilter.global)
     {
         var req = GetScores(Account.Instance.AuthToken, leaderboardId, filter, response =>
             {

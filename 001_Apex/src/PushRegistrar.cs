@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ClientSDK.Net.Response;
 using ClientSDK.Utils;
 using System;
 using System.Collections;

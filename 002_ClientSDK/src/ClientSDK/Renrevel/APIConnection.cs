@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using ClientSDK.Utils;
-using ClientSDK.Utils.Http;
 
 namespace ClientSDK.Renrevel
 {
@@ -246,6 +245,7 @@ namespace ClientSDK.Renrevel
         }
 
         internal IAsyncAPICall<TAccount, T> DeleteObject<T>(string action,
+                string sessionId,
                 Action<T> callback,
                 Action<APIError> errorCallback,
                 Action<T, Dictionary<string, int>> internalCallback,
@@ -253,7 +253,7 @@ namespace ClientSDK.Renrevel
             ) where T : class
         {
             var relativeUrl = BuildRelativeUrl(action);
-            var headers = BuildRequestSignatureHeaders("/" + relativeUrl, "DELETE", null);
+            var headers = BuildRequestSignatureHeaders("/" + relativeUrl, "DELETE", sessionId);
             var userAgent = BuildUserAgentString();
             var url = Config.ServerUrl + relativeUrl;
 
@@ -274,7 +274,7 @@ namespace ClientSDK.Renrevel
                 Action<T, Dictionary<string, int>> internalCallback
             ) where T : class
         {
-            return DeleteObject(action, callback, errorCallback, internalCallback, DEFAULT_TIMEOUT);
+            return DeleteObject(action, null, callback, errorCallback, internalCallback, DEFAULT_TIMEOUT);
         }
 
         internal IAsyncAPICall<TAccount, T> UploadObject<T>(string action,
@@ -678,7 +678,7 @@ namespace ClientSDK.Renrevel
 
                                 if (responseObject != null)
                                 {
-                                    Error = responseObject.Payload;
+                                    Error = responseObject.Payload ?? new APIError(Url);
                                     Messages = responseObject.Messages;
                                     ServerTimestamp = responseObject.ServerTimestamp.DateTime;
                                 }

@@ -250,7 +250,7 @@ namespace ClientSDK.Renrevel {
 
     public IAsyncAPICall<TAccount, JsonData> GetDataFile(string dataUrl, System.Action<JsonData> callback, System.Action<APIError> errorCallback,
       int timeout) {
-      return Connection.GetDataFile(dataUrl, callback, errorCallback);
+      return Connection.GetDataFile(dataUrl, callback, errorCallback, timeout);
     }
 
     public virtual IAsyncOp ReportScore(string leaderboardId, int score) {
@@ -286,7 +286,7 @@ namespace ClientSDK.Renrevel {
     }
 
     public IAsyncAPICall<TAccount, Responses.VerifyPurchaseResponse> VerifyPurchase(Requests.VerifyPurchaseRequest request, string accountId,
-      string authToken, System.Action<Responses.VerifyPurchaseResponse> callback, System.Action<APIError> errorCallback) {
+      string authToken, System.Action<Responses.VerifyPurchaseResponse> callback = null, System.Action<APIError> errorCallback = null) {
       var path = $"accounts/{accountId}/purchases";
       return Connection.UploadObject<Responses.VerifyPurchaseResponse>(path, "POST", authToken, request, callback, errorCallback);
     }
@@ -298,13 +298,13 @@ namespace ClientSDK.Renrevel {
     }
 
     public IAsyncAPICall<TAccount, Responses.GetMessagesResponse> GetMessages(string authToken,
-      System.Action<Responses.GetMessagesResponse> callback, System.Action<APIError> errorCallback) {
+      System.Action<Responses.GetMessagesResponse> callback, System.Action<APIError> errorCallback = null) {
       return Connection.GetObject<Responses.GetMessagesResponse>("messages", null, authToken, callback, errorCallback);
     }
 
     public IAsyncAPICall<TAccount, Responses.AcceptMessagesResponse> AcceptMessages(Requests.AcceptMessagesRequest request,
       string authToken, System.Action<Responses.AcceptMessagesResponse> callback,
-      System.Action<APIError> errorCallback) {
+      System.Action<APIError> errorCallback = null) {
       return Connection.UploadObject<Responses.AcceptMessagesResponse>("messages/accept", "PUT", authToken, request, callback, errorCallback);
     }
 

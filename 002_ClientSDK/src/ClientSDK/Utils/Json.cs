@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Text;
 using JsonFx.Json;
 
@@ -13,6 +14,16 @@ namespace ClientSDK.Utils
 			};
 			JsonReader jsonReader = new JsonReader(json, settings);
 			return jsonReader.Deserialize<T>();
+		}
+
+		public static Dictionary<TKey, TValue> GetDictionaryFromJson<TKey, TValue>(string json, bool useTypeHint = true)
+		{
+			JsonReaderSettings settings = new JsonReaderSettings();
+			if (useTypeHint)
+			{
+				settings.TypeHintName = "__type";
+			}
+			return new JsonReader(json, settings).Deserialize<Dictionary<TKey, TValue>>();
 		}
 
 		public static string GetJsonString(object o, bool prettyPrint = false, bool useTypeHint = true)

@@ -116,7 +116,7 @@ namespace ClientSDK.Utils
                 try
                 {
                     EventMessage msg = new EventMessage(Metrics.AppId, _events);
-                    json = Json.GetJsonString(msg, pretty: false, jsonValuesOnly: false);
+                    json = Json.GetJsonString(msg, prettyPrint: false, useTypeHint: false);
                     if (VerboseLogging)
                         Logger.LogWarning("Metrics json: " + json);
                 }

@@ -93,7 +93,7 @@ namespace ClientSDK.Utils
             try
             {
                 if (eventProperties != null)
-                    log += " " + Json.GetJsonString(eventProperties, pretty: false, jsonValuesOnly: false);
+                    log += " " + Json.GetJsonString(eventProperties, prettyPrint: false, useTypeHint: false);
                 Logger.Log(log);
             }
             catch (Exception err)
@@ -135,7 +135,7 @@ namespace ClientSDK.Utils
                 string json = null;
                 try
                 {
-                    json = Json.GetJsonString(eventBatch, pretty: false, jsonValuesOnly: false);
+                    json = Json.GetJsonString(eventBatch, prettyPrint: false, useTypeHint: false);
                     Logger.LogWarning("MixPanel json: " + json);
                 }
                 catch (Exception e)

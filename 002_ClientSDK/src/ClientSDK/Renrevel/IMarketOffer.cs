@@ -1,0 +1,7 @@
+namespace ClientSDK.Renrevel {
+  /// <summary>
+  /// Marks the offer types that MarketClient trades in.
+  /// </summary>
+  public interface IMarketOffer {
+  }
+}
