@@ -167,7 +167,7 @@ namespace UnityEngine
         public static bool RunUntil(Func<bool> condition, float seconds, bool realTime = false)
         {
             var clock = Stopwatch.StartNew();
-            double last = 0;
+            double last = 0, next = 0;
             float elapsed = 0f;
             while (!condition())
             {
@@ -178,7 +178,8 @@ namespace UnityEngine
                 float delta = FrameTime;
                 if (realTime)
                 {
-                    double wait = last + FrameTime - clock.Elapsed.TotalSeconds;
+                    next = Math.Max(next + FrameTime, clock.Elapsed.TotalSeconds - 0.25);
+                    double wait = next - clock.Elapsed.TotalSeconds;
                     if (wait > 0)
                     {
                         Thread.Sleep(TimeSpan.FromSeconds(wait));
