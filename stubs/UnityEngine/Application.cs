@@ -15,13 +15,6 @@ namespace UnityEngine
 
         public static string loadedLevelName { get; private set; } = "";
 
-        public static int loadedLevel { get; private set; } = -1;
-
-        public static bool isLoadingLevel
-        {
-            get { return EngineLoop.IsLoadingLevel; }
-        }
-
         public static bool isEditor
         {
             get { return false; }
@@ -76,17 +69,16 @@ namespace UnityEngine
             s_logCallback = handler;
         }
 
-        internal static void SetLoadedLevel(string name, int index)
+        internal static void SetLoadedLevel(string name)
         {
             loadedLevelName = name;
-            loadedLevel = index;
         }
 
         internal static void Reset()
         {
             s_logCallback = null;
             targetFrameRate = -1;
-            SetLoadedLevel("", -1);
+            SetLoadedLevel("");
         }
     }
 

@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         private const int MaxDepth = 7;
 
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             if (original is null)
             {
@@ -39,10 +39,9 @@ namespace UnityEngine
                 }
             }
             root.m_name = source.m_name + "(Clone)";
-            if (!(parent is null))
-            {
-                root.transform.SetParent(parent, false);
-            }
+            root.transform.m_localPosition = source.transform.position;
+            root.transform.m_localRotation = source.transform.rotation;
+            root.transform.m_localScale = source.transform.lossyScale;
             EngineLoop.AddToScene(root);
             return (Object)map[original];
         }
@@ -166,9 +165,9 @@ namespace UnityEngine
                 copy = result;
                 return true;
             }
-            if (value.GetType().IsDefined(typeof(SerializableAttribute), false))
+            if (type.IsClass && !type.IsAbstract && value.GetType() == type && type.IsDefined(typeof(SerializableAttribute), false))
             {
-                var serializable = value.GetType();
+                var serializable = type;
                 copy = serializable.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(serializable, true) : RuntimeHelpers.GetUninitializedObject(serializable);
                 CopyFields(value, copy, value.GetType(), map, depth + 1, false);

@@ -460,11 +460,6 @@ namespace UnityEngine
             return s_pendingOperation;
         }
 
-        internal static bool IsLoadingLevel
-        {
-            get { return s_pendingLevel != null; }
-        }
-
         private static void LoadPendingLevel()
         {
             var name = s_pendingLevel;
@@ -483,9 +478,9 @@ namespace UnityEngine
                     DestroyNow(go);
                 }
             }
-            Application.SetLoadedLevel(name, scene.Index);
+            Application.SetLoadedLevel(name);
             Time.LevelLoaded();
-            Build(scene.Build);
+            Build(() => Guard(scene.Build));
             SendToAll("OnLevelWasLoaded", scene.Index);
             operation.isDone = true;
         }
@@ -561,11 +556,6 @@ namespace UnityEngine
                     invocation.Cancelled = true;
                 }
             }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return s_invokes.Exists(i => !i.Cancelled && ReferenceEquals(i.Owner, owner) && i.MethodName == methodName);
         }
 
         private static void RunInvokes()

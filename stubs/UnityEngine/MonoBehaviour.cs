@@ -84,11 +84,6 @@ namespace UnityEngine
             EngineLoop.CancelInvoke(this, methodName);
         }
 
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
-
         public static void print(object message)
         {
             Debug.Log(message);

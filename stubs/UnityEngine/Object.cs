@@ -49,12 +49,12 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return Cloner.Clone(original, null);
+            return Cloner.Clone(original);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            var clone = Cloner.Clone(original, null);
+            var clone = Cloner.Clone(original);
             var go = clone as GameObject ?? (clone as Component)?.m_gameObject;
             if (!(go is null))
             {

@@ -1,15 +1,10 @@
-// Stands in for UnityEngine.Random: a seedable random source.
+// Stands in for UnityEngine.Random: a shared random source.
 namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random s_random = new System.Random();
+        private static readonly System.Random s_random = new System.Random();
         private static readonly object s_lock = new object();
-
-        public static int seed
-        {
-            set { lock (s_lock) { s_random = new System.Random(value); } }
-        }
 
         /// <summary>A float in [0, 1].</summary>
         public static float value

@@ -11,8 +11,6 @@ namespace UnityEngine
         /// <summary>Scaled seconds this frame took (fixedDeltaTime inside FixedUpdate).</summary>
         public static float deltaTime { get; internal set; }
 
-        public static float unscaledDeltaTime { get; private set; }
-
         public static float timeScale { get; set; } = 1f;
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -29,7 +27,6 @@ namespace UnityEngine
 
         internal static void BeginFrame(float delta)
         {
-            unscaledDeltaTime = delta;
             deltaTime = delta * timeScale;
             time += deltaTime;
             realtimeSinceStartup += delta;
@@ -43,7 +40,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = s_levelLoadTime = 0f;
+            time = deltaTime = realtimeSinceStartup = s_levelLoadTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
