@@ -12,15 +12,10 @@ using Xunit;
 
 public class ClientSdkTests : EngineTest
 {
-    // An account shaped as the game's: state in protected fields, an EncodedObject inside the
-    // encrypted public data, and a table of an abstract type that needs its type hint.
-    public abstract class Table { }
-    public class IntTable : Table { protected Dictionary<string, int> _values = new Dictionary<string, int>(); public int this[string key] { get { return _values[key]; } set { _values[key] = value; } } }
-    public class Stats { protected Dictionary<string, Table> _tables = new Dictionary<string, Table> { { "int", new IntTable() } }; public IntTable Ints { get { return (IntTable)_tables["int"]; } } }
+    // The game's PublicPlayerState and FriendData; PrivatePlayerState does not compile yet, so a
+    // small private state keeps its data in a protected field as the game's does.
     public class PrivateState { protected List<string> _seen = new List<string>(); public List<string> Seen { get { return _seen; } } }
-    public class PublicState { protected EncodedObject<Stats> _stats = new EncodedObject<Stats>(); public PublicState() { _stats.Set(new Stats()); } public Stats Stats { get { return _stats.Get(); } } }
-    public class Friend { }
-    public class TestAccount : BaseAccount<PrivateState, PublicState, Friend> { }
+    public class TestAccount : BaseAccount<PrivateState, PublicPlayerState, FriendData> { }
     public class Message { }
 
     [Fact]
@@ -29,8 +24,8 @@ public class ClientSdkTests : EngineTest
         Crypto.Init("test key");
         var account = new TestAccount { AuthToken = "token" };
         account.PrivateData.Seen.Add("intro");
-        account.PublicData.Stats.Ints["most_waves"] = 12;
-        account.Providers.Add(new ProviderEntry<Friend> { Provider = ProviderType.RENREVEL, Uid = "uid" });
+        account.PublicData.Stats.SetStat("most_waves", 12);
+        account.Providers.Add(new ProviderEntry<FriendData> { Provider = ProviderType.RENREVEL, Uid = "uid" });
 
         var saved = Json.GetJsonString(account);
         Assert.DoesNotContain("most_waves", saved);
@@ -40,7 +35,19 @@ public class ClientSdkTests : EngineTest
         Assert.Equal("token", loaded.AuthToken);
         Assert.Equal(ProviderType.RENREVEL, loaded.Providers[0].Provider);
         Assert.Equal(new[] { "intro" }, loaded.PrivateData.Seen);
-        Assert.Equal(12, loaded.PublicData.Stats.Ints["most_waves"]);
+        Assert.Equal(account.PublicData.Alias, loaded.PublicData.Alias);
+        Assert.Equal(12, loaded.PublicData.Stats.GetStat<int>("most_waves"));
+    }
+
+    [Fact]
+    public void LocalStorageKeepsObjectsUnderItsKeyListInPlayerPrefs()
+    {
+        LocalStorage.Instance.StoreObject("pendingScoresKey", new Dictionary<string, int[]> { { "survival", new[] { 5 } } });
+
+        Assert.Equal(new[] { 5 }, LocalStorage.Instance.LoadObject<Dictionary<string, int[]>>("pendingScoresKey")["survival"]);
+        Assert.Contains("pendingScoresKey", Json.GetObjectFromJson<string[]>(PlayerPrefs.GetString("FentaRio.Keys")));
+        LocalStorage.Instance.DeleteAll();
+        Assert.False(LocalStorage.Instance.HasKey("pendingScoresKey"));
     }
 
     private WebHeaderCollection _sent;
@@ -48,7 +55,8 @@ public class ClientSdkTests : EngineTest
 
     /// <summary>
     /// A local listener that answers one request with the status and body given, and keeps the
-    /// request's headers (with its path) and body.
+    /// request's headers (with its path) and body. Replies carry the time now: the SDK sets the
+    /// game's server time from them.
     /// </summary>
     private string Listen(int status, string body)
     {
@@ -75,17 +83,17 @@ public class ClientSdkTests : EngineTest
     }
 
     /// <summary>The app client on a WWWConnection component, against a listener.</summary>
-    private ApplicationClient<Message, TestAccount, Friend> Client(int status, string body)
+    private ApplicationClient<Message, TestAccount, FriendData> Client(int status, string body)
     {
         var connection = new GameObject("Connection").AddComponent<WWWConnection<Message, TestAccount>>();
         connection.Config = new ServicesConfig(Listen(status, body), "api/", 7, "access", "secret", false, "Test") { AppName = "Zombiens", AppBuildId = "1.0" };
-        return new ApplicationClient<Message, TestAccount, Friend>(connection);
+        return new ApplicationClient<Message, TestAccount, FriendData>(connection);
     }
 
     [Fact]
     public void SignedRequestCarriesTheSdkHeadersAndSignature()
     {
-        var client = Client(200, "{\"Success\":true,\"ServerTimestamp\":1000,\"Payload\":{\"Leaderboards\":[]}}");
+        var client = Client(200, "{\"Success\":true,\"ServerTimestamp\":" + UnixTimestamp.Now + ",\"Payload\":{\"Leaderboards\":[]}}");
         var done = false;
         client.GetScores("tok", "survival", LeaderboardFilter.global, response => done = true, error => done = true);
         Assert.True(EngineLoop.RunUntil(() => done, 10f, true));
@@ -104,7 +112,7 @@ public class ClientSdkTests : EngineTest
     [Fact]
     public void SuccessReachesTheCallbackOnALaterFrame()
     {
-        var client = Client(200, "{\"Success\":true,\"ServerTimestamp\":1000,\"Payload\":{\"Account\":{\"AuthToken\":\"new\"}}}");
+        var client = Client(200, "{\"Success\":true,\"ServerTimestamp\":" + UnixTimestamp.Now + ",\"Payload\":{\"Account\":{\"AuthToken\":\"new\"}}}");
         var frame = -1;
         string token = null;
         client.GetMe("tok", response => { frame = Time.frameCount; token = response.Account.AuthToken; }, error => { });
@@ -120,7 +128,7 @@ public class ClientSdkTests : EngineTest
     public void ErrorReplyReachesTheErrorCallbackWithItsStatus()
     {
         Crypto.Init("test key");
-        var client = Client(409, "{\"Success\":false,\"ServerTimestamp\":1000}");
+        var client = Client(409, "{\"Success\":false,\"ServerTimestamp\":" + UnixTimestamp.Now + "}");
         var account = new TestAccount();
         APIError received = null;
         client.UpdateAccount(account, account.Id, "tok", response => { }, error => received = error);
@@ -136,7 +144,7 @@ public class ClientSdkTests : EngineTest
     [Fact]
     public void MetricsFlushPostsTheTrackedEventsThroughWww()
     {
-        Metrics.APIUrl = Listen(200, "{\"Success\":true,\"ServerTimestamp\":1000,\"Payload\":{\"Accepted\":true}}");
+        Metrics.APIUrl = Listen(200, "{\"Success\":true,\"ServerTimestamp\":" + UnixTimestamp.Now + ",\"Payload\":{\"Accepted\":true}}");
         Metrics.AppId = 7;
         Metrics.Enabled = true;
         Metrics.Track("7_launch", new Dictionary<string, object> { { "level", 3 } }, DateTime.UtcNow);
