@@ -4,8 +4,7 @@ using System;
 namespace JsonFx.Json
 {
     /// <summary>
-    /// Names the member in JSON; the mode says whether it is only read from JSON (ReadOnly), only
-    /// written to it (WriteOnly) or both.
+    /// Names the member in JSON; a ReadOnly member is only read from JSON, never written to it.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class JsonNameAttribute : Attribute
@@ -13,8 +12,7 @@ namespace JsonFx.Json
         public enum ReadWriteMode
         {
             ReadWrite,
-            ReadOnly,
-            WriteOnly
+            ReadOnly
         }
 
         public JsonNameAttribute(string name) : this(name, ReadWriteMode.ReadWrite)

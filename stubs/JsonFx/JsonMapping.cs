@@ -39,24 +39,24 @@ namespace JsonFx.Json
         /// </summary>
         public static JToken RenameHints(JToken token, string from, string to)
         {
+            foreach (var child in token.Children().ToList())
+            {
+                RenameHints(child is JProperty property ? property.Value : child, from, to);
+            }
             if (token is JObject obj)
             {
                 if (from == "$type" && obj["$values"] is JArray values)
                 {
-                    token = values;
                     if (obj.Parent != null)
                     {
                         obj.Replace(values);
                     }
+                    return values;
                 }
-                else if (obj.Property(from) is JProperty hint)
+                if (obj.Property(from) is JProperty hint)
                 {
                     hint.Replace(new JProperty(to, hint.Value));
                 }
-            }
-            foreach (var child in token.Children().ToList())
-            {
-                RenameHints(child is JProperty property ? property.Value : child, from, to);
             }
             return token;
         }
@@ -141,7 +141,6 @@ namespace JsonFx.Json
                 {
                     property.PropertyName = name.Name;
                     property.Readable &= name.Mode != JsonNameAttribute.ReadWriteMode.ReadOnly;
-                    property.Writable &= name.Mode != JsonNameAttribute.ReadWriteMode.WriteOnly;
                 }
                 return property;
             }

@@ -36,7 +36,7 @@ namespace JsonFx.Json
             return (T)Deserialize(typeof(T));
         }
 
-        public object Deserialize(Type type)
+        private object Deserialize(Type type)
         {
             if (string.IsNullOrWhiteSpace(_input))
             {
