@@ -16,7 +16,6 @@ namespace Server
             public string Name;
             public int Value;
             public JsonNode Data;
-            public DateTime At;
         }
 
         private class Leaderboard
@@ -380,8 +379,7 @@ namespace Server
                         AccountId = Id(caller),
                         Name = Text(score["Name"]),
                         Value = RequireNumber(score, "Score"),
-                        Data = score["Data"]?.DeepClone(),
-                        At = DateTime.UtcNow
+                        Data = score["Data"]?.DeepClone()
                     }));
                 }
             }
@@ -395,12 +393,11 @@ namespace Server
         }
 
         /// <summary>
-        /// The board's best score per player, highest first, among the scores that the filter keeps:
-        /// all of them, those of the caller and the caller's friends, or those of today or this week.
+        /// The board's best score per player, highest first.
         /// </summary>
         private JsonNode GetScores(Call call)
         {
-            var caller = Caller(call);
+            Caller(call);
             var name = call.QueryValue("name");
             var filter = call.QueryValue("filter");
             if (string.IsNullOrEmpty(name))
@@ -410,27 +407,11 @@ namespace Server
             if (!_leaderboards.TryGetValue(name, out var board))
                 throw new ApiError(404, "no leaderboard '" + name + "'");
 
-            Func<Score, bool> keep;
-            switch (filter.ToLowerInvariant())
-            {
-                case "global":
-                    keep = score => true;
-                    break;
-                case "friends":
-                    var ids = FriendAccounts(caller).Select(Id).Append(Id(caller)).ToList();
-                    keep = score => ids.Contains(score.AccountId);
-                    break;
-                case "daily":
-                    keep = score => score.At >= DateTime.UtcNow.Date;
-                    break;
-                case "weekly":
-                    keep = score => score.At >= DateTime.UtcNow.AddDays(-7);
-                    break;
-                default:
-                    throw new ApiError(400, "unknown filter '" + filter + "'");
-            }
+            // LeaderboardFilter has one value: "global", every player's scores.
+            if (filter != "global")
+                throw new ApiError(400, "unknown filter '" + filter + "'");
 
-            var best = board.Scores.Where(keep)
+            var best = board.Scores
                 .GroupBy(score => score.AccountId)
                 .Select(scores => scores.OrderByDescending(score => score.Value).First())
                 .OrderByDescending(score => score.Value);
