@@ -11,7 +11,10 @@ namespace ClientSDK.Utils
     /// </summary>
     public static class MixPanel
     {
-        private static readonly string BASE_URL = "http://api.mixpanel.com/";
+        /// <summary>
+        /// The tracking service's address: the server stand-in on this machine unless set.
+        /// </summary>
+        public static string BaseUrl { get; set; } = "http://localhost:9000/";
 
         public static string Token { get; set; }
         public static bool TestMode { get; set; }
@@ -148,7 +151,7 @@ namespace ClientSDK.Utils
                 var data = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                 // Make url
-                var url = BASE_URL + "track/?ip=1&verbose=1";
+                var url = BaseUrl + "track/?ip=1&verbose=1";
                 if (TestMode)
                     url += "&test=1";
 
