@@ -1,4 +1,3 @@
-using Tweaks;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -227,7 +227,7 @@ public abstract class ViewManager : MonoBehaviour {
         while (_queue.Count > 0) {
             var stack = _queue.Dequeue();
             stack.Clear();
-            Destroy(stack);
+            Destroy(stack.gameObject);
         }
         if (_stack != null) {
             _stack.Clear();

@@ -12,6 +12,8 @@ public static class Commands
     {
         { "quit", words => Quitting = true },
         { "frames", words => WaitFrames = int.Parse(words[0]) },
+        { "press", ScreenCommands.Press },
+        { "screen", ScreenCommands.Screen },
     };
 
     /// <summary>Set by `quit` (and by the end of input): the Player ends.</summary>

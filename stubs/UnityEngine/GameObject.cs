@@ -104,7 +104,7 @@ namespace UnityEngine
                 {
                     foreach (var required in require.Types)
                     {
-                        if (required != null && !s_adding.Contains(required) && GetComponent(required) == null)
+                        if (required != null && !s_adding.Exists(adding => required.IsAssignableFrom(adding)) && GetComponent(required) == null)
                         {
                             AddComponent(required);
                         }

@@ -1,0 +1,114 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class ViewTests : EngineTest
+{
+    private readonly List<string> _ended = new List<string>();
+    private DialogManager _manager;
+
+    /// <summary>The dialog manager with one message dialog, as the Dialog Manager prefab holds them, beside a UIManager.</summary>
+    private void BuildDialogManager()
+    {
+        EngineLoop.Build(() =>
+        {
+            new GameObject("UI").AddComponent<UIManager>();
+            var prefab = new GameObject("MessageDialog");
+            prefab.SetActive(false);
+            var dialog = prefab.AddComponent<MessageDialog>();
+            dialog.Title = Child(prefab, "Title").AddComponent<SpriteText>();
+            dialog.Message = Child(prefab, "Message").AddComponent<SpriteText>();
+            var ok = Child(prefab, "Ok").AddComponent<UIButton>();
+            ok.scriptWithMethodToInvoke = dialog;
+            ok.methodToInvoke = "OnButton";
+            dialog.ButtonText = Child(ok.gameObject, "Label").AddComponent<SpriteText>();
+
+            var go = new GameObject("Dialog Manager");
+            Child(go, "Camera").AddComponent<Camera>();
+            _manager = go.AddComponent<DialogManager>();
+            _manager.ClickCatcher = Child(go, "ClickCatcher").AddComponent<UIButton>();
+            _manager.ClickBlocker = Child(go, "ClickBlocker").AddComponent<UIButton>();
+            _manager.ClickBlockerAlpha = 0.5f;
+            go.GetComponent<ViewPrefabRegistry>().Prefabs.Add(prefab);
+        });
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+
+    /// <summary>Opens a message dialog as the game does, and notes "text=result" in _ended once its tracker's routine ends.</summary>
+    private void Message(string text, bool pause = false)
+    {
+        var data = new MessageDialog.MessageData { Title = "Note", Message = text, ButtonText = "Okay", Pause = pause };
+        var tracker = DialogManager.Instance.Display<MessageDialog.MessageData, bool>(DialogManagerViews.MESSAGE_DIALOG, data);
+        IEnumerator Wait()
+        {
+            yield return tracker.Routine;
+            _ended.Add(text + "=" + tracker.Output);
+        }
+        _manager.StartCoroutine(Wait());
+    }
+
+    private static string Shown()
+    {
+        var view = DialogManager.Instance.CurrentView as MessageDialog;
+        return view == null ? null : view.Message.Text;
+    }
+
+    [Fact]
+    public void DialogShowsItsInputDimsTheScreenAndHandsBackWhatItsButtonChose()
+    {
+        BuildDialogManager();
+        Message("Welcome", true);
+        EngineLoop.Frames(2);
+
+        Assert.Equal("Welcome", Shown());
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(_manager.ClickBlocker.gameObject.activeSelf && _manager.ClickCatcher.gameObject.activeSelf);
+        Assert.Same(_manager.ViewCamera, Object.FindObjectOfType<UIManager>().uiCameras[0].camera);
+
+        EngineLoop.Frames(30);
+        Assert.Equal(0.5f, _manager.ClickBlocker.color.a);
+        ScreenCommands.Press(new[] { "Ok" });
+        EngineLoop.Frames(40);
+
+        Assert.Equal(new[] { "Welcome=True" }, _ended);
+        Assert.Null(DialogManager.Instance.CurrentView);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(_manager.ClickBlocker.gameObject.activeSelf || _manager.ClickCatcher.gameObject.activeSelf);
+        Assert.Empty(Object.FindObjectOfType<UIManager>().uiCameras);
+        Assert.Empty(Object.FindObjectsOfType<MessageDialog>());
+    }
+
+    [Fact]
+    public void TwoDialogsShowOneAfterTheOtherAndClearEndsOneNeverShown()
+    {
+        BuildDialogManager();
+        Message("first");
+        Message("second");
+        EngineLoop.Frames(2);
+        Assert.Equal("first", Shown());
+
+        ScreenCommands.Press(new[] { "ClickCatcher" });
+        EngineLoop.Frames(2);
+        Assert.Equal("second", Shown());
+
+        ScreenCommands.Press(new[] { "Ok" });
+        Message("third");
+        Message("never shown");
+        EngineLoop.Frames(2);
+        Assert.Equal("third", Shown());
+
+        DialogManager.Instance.Clear();
+        EngineLoop.Frames(3);
+        Assert.Equal(new[] { "first=False", "second=True", "third=False", "never shown=False" }, _ended);
+        Assert.Null(GameObject.Find("View Stack"));
+        Assert.Empty(Object.FindObjectsOfType<MessageDialog>());
+        Assert.Equal(4, _manager.GetComponentsInChildren<Transform>(true).Length);
+    }
+}
