@@ -44,15 +44,24 @@ namespace Holoville.HOTween
 
         private sealed class Updater : MonoBehaviour
         {
+            private float _lastRealtime;
+
+            private void Start()
+            {
+                _lastRealtime = Time.realtimeSinceStartup;
+            }
+
             private void Update()
             {
+                float realDelta = Time.realtimeSinceStartup - _lastRealtime;
+                _lastRealtime = Time.realtimeSinceStartup;
                 foreach (var tween in s_tweens.ToArray())
                 {
                     if (tween.m_killed)
                     {
                         continue;
                     }
-                    float delta = tween.m_parms.m_updateType == UpdateType.TimeScaleIndependentUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
+                    float delta = tween.m_parms.m_updateType == UpdateType.TimeScaleIndependentUpdate ? realDelta : Time.deltaTime;
                     if (tween.Advance(delta))
                     {
                         s_tweens.Remove(tween);
