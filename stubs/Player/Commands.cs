@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public static class Commands
@@ -14,6 +15,8 @@ public static class Commands
         { "frames", words => WaitFrames = int.Parse(words[0]) },
         { "press", ScreenCommands.Press },
         { "screen", ScreenCommands.Screen },
+        { "key", words => Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), words[0], true), words.Length > 1 ? int.Parse(words[1]) : 1) },
+        { "axis", words => Input.SetAxis(words[0], float.Parse(words[1], CultureInfo.InvariantCulture), words.Length > 2 ? int.Parse(words[2]) : 1) },
     };
 
     /// <summary>Set by `quit` (and by the end of input): the Player ends.</summary>

@@ -1,7 +1,7 @@
 // Part of the engine stand-in (not a Unity API): the frame loop that the Player and the tests drive.
-// It holds the scene's objects and runs, each frame: Start for new behaviours, FixedUpdate, Update,
-// Invoke, coroutines, LateUpdate, end-of-frame coroutines, the Destroy calls of the frame and a pending
-// Application.LoadLevel. Time is simulated: each frame advances it by the delta it is given. Call it
+// It holds the scene's objects and runs, each frame: Start for new behaviours, FixedUpdate and the
+// physics step, Update, Invoke, coroutines, Animators, LateUpdate, end-of-frame coroutines, the Destroy
+// calls of the frame and a pending Application.LoadLevel. Time is simulated: each frame advances it by the delta it is given. Call it
 // from one main thread; other threads may hand work to that thread with Post.
 using System;
 using System.Collections;
@@ -96,6 +96,7 @@ namespace UnityEngine
                 Guard(posted);
             }
             Time.BeginFrame(delta);
+            Input.BeginFrame();
             RunStarts();
 
             float frameDelta = Time.deltaTime;
@@ -104,6 +105,7 @@ namespace UnityEngine
                 s_fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 SendToRunning("FixedUpdate");
+                Physics.Step();
                 Resume(c => c.m_wait is WaitForFixedUpdate);
             }
             Time.deltaTime = frameDelta;
@@ -119,6 +121,7 @@ namespace UnityEngine
                     s_timedDestroys.RemoveAt(i);
                 }
             }
+            Animator.UpdateAll(Time.deltaTime);
             SendToRunning("LateUpdate");
 
             s_endOfFrame = true;
@@ -233,6 +236,8 @@ namespace UnityEngine
             s_pendingOperation = null;
             s_fixedTime = 0f;
             Time.Reset();
+            Input.Reset();
+            Physics.Reset();
             Application.Reset();
             PlayerPrefs.Unload();
         }

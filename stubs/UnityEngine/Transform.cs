@@ -204,6 +204,20 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Turns by angle degrees about the axis (in local space unless relativeTo is World).</summary>
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            var turn = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self)
+            {
+                m_localRotation = m_localRotation * turn;
+            }
+            else
+            {
+                rotation = turn * rotation;
+            }
+        }
+
         public void LookAt(Transform target)
         {
             LookAt(target.position, Vector3.up);
