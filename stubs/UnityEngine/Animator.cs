@@ -45,7 +45,6 @@ namespace UnityEngine
 
         public State[] states = new State[0];
         public Transition[] transitions = new Transition[0];
-        public float speed = 1f;
 
         private readonly Dictionary<int, float> m_parameters = new Dictionary<int, float>();
         private readonly HashSet<int> m_triggers = new HashSet<int>();
@@ -65,46 +64,16 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { m_parameters[id] = value ? 1f : 0f; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { return Parameter(id) != 0f; }
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value) { m_parameters[id] = value; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { return Parameter(id); }
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { m_parameters[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return (int)Parameter(id); }
+        public void SetFloat(string name, float value) { m_parameters[StringToHash(name)] = value; }
+        public void SetInteger(string name, int value) { m_parameters[StringToHash(name)] = value; }
 
         /// <summary>Sets the trigger until a transition that tests it is taken.</summary>
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { m_parameters[id] = 1f; m_triggers.Add(id); }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { m_parameters[id] = 0f; }
+        public void SetTrigger(string name) { m_parameters[StringToHash(name)] = 1f; m_triggers.Add(StringToHash(name)); }
 
         private float Parameter(int id)
         {
             float value;
             return m_parameters.TryGetValue(id, out value) ? value : 0f;
-        }
-
-        /// <summary>Starts the named state (its short or "Base Layer." name) at the given normalized time.</summary>
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
-        {
-            int index = FindState(stateName);
-            if (index < 0)
-            {
-                Debug.LogWarning("Animator.Play: State could not be found: " + stateName);
-                return;
-            }
-            m_state = index;
-            m_time = normalizedTime * states[index].length;
-        }
-
-        /// <summary>Moves to the state; there is no blending here, so it starts at once.</summary>
-        public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f)
-        {
-            Play(stateName, layer, normalizedTime);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -115,7 +84,7 @@ namespace UnityEngine
                 return new AnimatorStateInfo();
             }
             var state = states[m_state];
-            return new AnimatorStateInfo(state.name, state.length, state.loop, state.length > 0f ? m_time / state.length : 1f);
+            return new AnimatorStateInfo(state.name, state.length > 0f ? m_time / state.length : 1f);
         }
 
         private int FindState(string stateName)
@@ -146,7 +115,7 @@ namespace UnityEngine
             {
                 if (animator.enabled)
                 {
-                    animator.Advance(deltaTime * animator.speed);
+                    animator.Advance(deltaTime);
                 }
             }
         }
@@ -227,44 +196,17 @@ namespace UnityEngine
         NotEqual,
     }
 
-    /// <summary>The state an Animator plays: its names' hashes, and normalizedTime (1 per play-through, going on past 1).</summary>
+    /// <summary>The state an Animator plays: the hash of its "Base Layer.&lt;state&gt;" name, and normalizedTime (1 per play-through, going on past 1).</summary>
     public struct AnimatorStateInfo
     {
-        private readonly string m_name;
-
-        internal AnimatorStateInfo(string name, float length, bool loop, float normalizedTime)
+        internal AnimatorStateInfo(string name, float normalizedTime)
         {
-            m_name = name;
-            this.length = length;
-            this.loop = loop;
+            nameHash = Animator.StringToHash("Base Layer." + name);
             this.normalizedTime = normalizedTime;
         }
 
-        public float length { get; }
-
-        public bool loop { get; }
+        public int nameHash { get; }
 
         public float normalizedTime { get; }
-
-        /// <summary>The hash of "Base Layer.&lt;state&gt;".</summary>
-        public int fullPathHash
-        {
-            get { return m_name == null ? 0 : Animator.StringToHash("Base Layer." + m_name); }
-        }
-
-        public int nameHash
-        {
-            get { return fullPathHash; }
-        }
-
-        public int shortNameHash
-        {
-            get { return m_name == null ? 0 : Animator.StringToHash(m_name); }
-        }
-
-        public bool IsName(string name)
-        {
-            return m_name != null && (name == m_name || name == "Base Layer." + m_name);
-        }
     }
 }

@@ -8,12 +8,10 @@ namespace UnityEngine
         /// <summary>The vertical field of view in degrees (perspective).</summary>
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public bool orthographic;
         /// <summary>Half the view's height in world units (orthographic).</summary>
         public float orthographicSize = 5f;
         public int cullingMask = -1;
-        public float depth;
 
         /// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
         public static Camera main

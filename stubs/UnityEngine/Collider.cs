@@ -1,5 +1,5 @@
-// Stands in for UnityEngine.Collider and its shapes (BoxCollider, SphereCollider, CapsuleCollider,
-// CharacterController) and for Rigidbody. A collider is a shape in world space, worked out from its
+// Stands in for UnityEngine.Collider and its shapes (BoxCollider, SphereCollider, CharacterController)
+// and for Rigidbody. A collider is a shape in world space, worked out from its
 // transform each time it is asked; Physics tests rays and overlaps against it. Nothing is simulated:
 // a Rigidbody only marks its object as one that moves (for trigger and collision messages), and
 // CharacterController.Move moves the transform.
@@ -150,32 +150,6 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public float height = 2f;
-        /// <summary>The axis the capsule lies along: 0 x, 1 y, 2 z.</summary>
-        public int direction = 1;
-
-        public override Bounds bounds
-        {
-            get { return Capsule.Of(this, center, radius, height, direction).Bounds; }
-        }
-
-        internal override Vector3 ClosestPoint(Vector3 position)
-        {
-            var capsule = Capsule.Of(this, center, radius, height, direction);
-            return Capsule.ClosestPoint(position, capsule.A, capsule.B, capsule.Radius);
-        }
-
-        internal override bool Intersect(Ray ray, out float distance)
-        {
-            var capsule = Capsule.Of(this, center, radius, height, direction);
-            return Capsule.Intersect(ray, capsule.A, capsule.B, capsule.Radius, out distance);
-        }
-    }
-
     /// <summary>An upright capsule that the game moves itself with Move.</summary>
     public class CharacterController : Collider
     {
@@ -191,18 +165,18 @@ namespace UnityEngine
 
         public override Bounds bounds
         {
-            get { return Capsule.Of(this, center, radius, height, 1).Bounds; }
+            get { return Capsule.Of(this, center, radius, height).Bounds; }
         }
 
         internal override Vector3 ClosestPoint(Vector3 position)
         {
-            var capsule = Capsule.Of(this, center, radius, height, 1);
+            var capsule = Capsule.Of(this, center, radius, height);
             return Capsule.ClosestPoint(position, capsule.A, capsule.B, capsule.Radius);
         }
 
         internal override bool Intersect(Ray ray, out float distance)
         {
-            var capsule = Capsule.Of(this, center, radius, height, 1);
+            var capsule = Capsule.Of(this, center, radius, height);
             return Capsule.Intersect(ray, capsule.A, capsule.B, capsule.Radius, out distance);
         }
     }
@@ -211,9 +185,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1f;
-        public Vector3 velocity;
     }
 
     /// <summary>What OnCollisionEnter gets: the other collider and its object.</summary>
@@ -230,16 +201,6 @@ namespace UnityEngine
         {
             get { return collider.gameObject; }
         }
-
-        public Transform transform
-        {
-            get { return collider.transform; }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider.attachedRigidbody; }
-        }
     }
 
     /// <summary>A world-space capsule: the segment A-B swept by Radius (a sphere when A equals B).</summary>
@@ -249,20 +210,16 @@ namespace UnityEngine
         public Vector3 B;
         public float Radius;
 
-        /// <summary>The capsule of a collider: height along the axis scales with that axis, the radius with the largest other one.</summary>
-        public static Capsule Of(Component owner, Vector3 center, float radius, float height, int direction)
+        /// <summary>An upright capsule: its height scales with the transform's y scale, its radius with the larger of x and z.</summary>
+        public static Capsule Of(Component owner, Vector3 center, float radius, float height)
         {
             var transform = owner.transform;
             var scale = transform.lossyScale;
-            var axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-            float axisScale = Mathf.Abs(direction == 0 ? scale.x : direction == 2 ? scale.z : scale.y);
-            float otherScale = direction == 0 ? Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z))
-                : direction == 2 ? Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y)) : Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.z));
             var middle = transform.TransformPoint(center);
-            var worldAxis = transform.rotation * axis;
-            float worldRadius = radius * otherScale;
-            float half = Mathf.Max(height * axisScale * 0.5f - worldRadius, 0f);
-            return new Capsule { A = middle - worldAxis * half, B = middle + worldAxis * half, Radius = worldRadius };
+            var axis = transform.rotation * Vector3.up;
+            float worldRadius = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.z));
+            float half = Mathf.Max(height * Mathf.Abs(scale.y) * 0.5f - worldRadius, 0f);
+            return new Capsule { A = middle - axis * half, B = middle + axis * half, Radius = worldRadius };
         }
 
         public Bounds Bounds

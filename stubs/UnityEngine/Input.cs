@@ -1,6 +1,6 @@
 // Stands in for UnityEngine.Input: keys and axes fed by the Player's typed input (its `key` and `axis`
 // commands call Press and SetAxis between frames). A press shows from the next frame: GetKeyDown on the
-// first frame it is held, GetKey while held, GetKeyUp on the frame after it is let go.
+// first frame it is held, GetKey while it is held.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +10,6 @@ namespace UnityEngine
         private static readonly Dictionary<KeyCode, int> s_pressed = new Dictionary<KeyCode, int>();
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         private static readonly Dictionary<string, KeyValuePair<float, int>> s_axes = new Dictionary<string, KeyValuePair<float, int>>();
         private static readonly Dictionary<string, float> s_axisValues = new Dictionary<string, float>();
 
@@ -22,11 +21,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return s_down.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_up.Contains(key);
         }
 
         /// <summary>The axis's value this frame (-1..1), 0 when nothing moves it.</summary>
@@ -52,14 +46,12 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             s_down.Clear();
-            s_up.Clear();
             foreach (var key in new List<KeyCode>(s_pressed.Keys))
             {
                 if (s_pressed[key] <= 0)
                 {
                     s_pressed.Remove(key);
                     s_held.Remove(key);
-                    s_up.Add(key);
                     continue;
                 }
                 if (s_held.Add(key))
@@ -87,7 +79,6 @@ namespace UnityEngine
             s_pressed.Clear();
             s_held.Clear();
             s_down.Clear();
-            s_up.Clear();
             s_axes.Clear();
             s_axisValues.Clear();
         }

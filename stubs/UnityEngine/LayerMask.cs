@@ -13,33 +13,10 @@ namespace UnityEngine
             "Collision_ProjectileZombien", "Dialogs", "Input_Targetable", "Tutorial",
         };
 
-        private int m_mask;
-
-        public int value
-        {
-            get { return m_mask; }
-            set { m_mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask)
-        {
-            return mask.m_mask;
-        }
-
-        public static implicit operator LayerMask(int mask)
-        {
-            return new LayerMask { m_mask = mask };
-        }
-
         /// <summary>The layer's index, or -1 for a name that is no layer.</summary>
         public static int NameToLayer(string layerName)
         {
             return string.IsNullOrEmpty(layerName) ? -1 : System.Array.IndexOf(s_names, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_names.Length ? s_names[layer] : "";
         }
 
         /// <summary>The mask with the named layers' bits set; unknown names add nothing.</summary>

@@ -39,7 +39,7 @@ namespace UnityEngine
         public Color GetColor(string propertyName)
         {
             Color value;
-            return m_colors.TryGetValue(propertyName, out value) ? value : Color.black;
+            return m_colors.TryGetValue(propertyName, out value) ? value : default(Color);
         }
 
         public void SetColor(string propertyName, Color color)

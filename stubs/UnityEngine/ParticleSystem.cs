@@ -14,20 +14,10 @@ namespace UnityEngine
         public bool playOnAwake = true;
         public bool enableEmission = true;
 
-        public bool isPlaying
-        {
-            get { return m_playing; }
-        }
-
         public void Play()
         {
             m_playing = true;
             m_startTime = Time.time;
-        }
-
-        public void Stop()
-        {
-            m_playing = false;
         }
 
         /// <summary>Whether particles are still shown; withChildren counts the systems of child objects too.</summary>

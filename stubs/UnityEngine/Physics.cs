@@ -250,10 +250,5 @@ namespace UnityEngine
                 return body is null ? m_collider.transform : body.transform;
             }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_collider is null ? null : m_collider.attachedRigidbody; }
-        }
     }
 }

@@ -18,19 +18,16 @@ namespace UnityEngine
     public enum TextureFormat
     {
         RGB24 = 3,
-        RGBA32 = 4,
     }
 
     public class Texture2D : Texture
     {
-        private readonly TextureFormat m_format;
-        private Color[] m_pixels;
+        private readonly Color[] m_pixels;
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             this.width = width;
             this.height = height;
-            m_format = format;
             m_pixels = new Color[width * height];
             name = "";
         }
@@ -42,7 +39,7 @@ namespace UnityEngine
             {
                 for (int x = 0; x < (int)source.width && destX + x < width; x++)
                 {
-                    m_pixels[(destY + y) * width + destX + x] = Color.black;
+                    m_pixels[(destY + y) * width + destX + x] = new Color(0f, 0f, 0f, 1f);
                 }
             }
         }
@@ -51,10 +48,9 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>The pixels as a PNG file (8 bits a channel; rows from the top, as PNG stores them).</summary>
+        /// <summary>The pixels as an RGB PNG file (8 bits a channel; rows from the top, as PNG stores them).</summary>
         public byte[] EncodeToPNG()
         {
-            int channels = m_format == TextureFormat.RGBA32 ? 4 : 3;
             var raw = new MemoryStream();
             for (int y = height - 1; y >= 0; y--)
             {
@@ -65,10 +61,6 @@ namespace UnityEngine
                     raw.WriteByte(ToByte(pixel.r));
                     raw.WriteByte(ToByte(pixel.g));
                     raw.WriteByte(ToByte(pixel.b));
-                    if (channels == 4)
-                    {
-                        raw.WriteByte(ToByte(pixel.a));
-                    }
                 }
             }
             var compressed = new MemoryStream();
@@ -81,7 +73,7 @@ namespace UnityEngine
             var header = new MemoryStream();
             WriteBigEndian(header, (uint)width);
             WriteBigEndian(header, (uint)height);
-            header.Write(new byte[] { 8, (byte)(channels == 4 ? 6 : 2), 0, 0, 0 });
+            header.Write(new byte[] { 8, 2, 0, 0, 0 });
             WriteChunk(png, "IHDR", header.ToArray());
             WriteChunk(png, "IDAT", compressed.ToArray());
             WriteChunk(png, "IEND", new byte[0]);
