@@ -318,7 +318,7 @@ public partial class Analytics : MonoBehaviour
             Track("deprecated");
             
             _trackingId = Account.Instance.PrivateData.AnalyticsTrackingId;
-            ClientSDK.Utils.LocalStorage.Instance.StoreString(TRACKING_ID_KEY, _trackingId);
+            PlayerPrefs.SetString(TRACKING_ID_KEY, _trackingId);
 
             Track("authenticated");            
         }
@@ -327,7 +327,7 @@ public partial class Analytics : MonoBehaviour
         else
         {
             _trackingId = Account.Instance.PrivateData.AnalyticsTrackingId;
-            ClientSDK.Utils.LocalStorage.Instance.StoreString(TRACKING_ID_KEY, _trackingId);
+            PlayerPrefs.SetString(TRACKING_ID_KEY, _trackingId);
         }
         
         Track("login");

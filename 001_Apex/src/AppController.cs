@@ -83,6 +83,7 @@ public class AppController : BaseScript
 
         // temporary connectivity
         InternetAvailability = NetworkStatus.ONLINE;
+        ReachabilityManager.NetworkStatusUpdated += OnNetworkStatusUpdated;
 
         BuildConfig.ActiveEnvironment = Environment;
         // Must follow the environment assignment, because ActiveConfig is filled in by that
@@ -101,6 +102,7 @@ public class AppController : BaseScript
             lang = PlayerPrefs.GetString(LANGUAGE_KEY);
             Debug.Log("PlayerPrefs language key: " + lang);
         }
+        Localization.Init(lang);
     }
 
     public IEnumerator Start() {

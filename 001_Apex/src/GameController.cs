@@ -75,7 +75,7 @@ public class GameController : MonoSingleton<GameController>
 
     protected void Start()
     {
-        StaticData.Init();
+        StaticData.Init(true);
 
         GameRnd.Reset();
 

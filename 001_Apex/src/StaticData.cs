@@ -170,6 +170,7 @@ public partial class StaticData : BaseScript
 		var staticItems = GetDataFile<T[]>( filename, RESOURCE_FOLDER, false );
 		DataCache.Clear<T>();
 		DataCache.Add<T>( staticItems );
+		Debug.Log( "StaticData: " + filename + ": " + DataCache.Find<T>().Count );
 	}
 
 	/// <summary>
