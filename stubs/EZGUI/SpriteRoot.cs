@@ -1,5 +1,5 @@
 // Stands in for EZGUI's sprite base (SpriteRoot) and its plain sprites, SimpleSprite and PackedSprite:
-// a sprite's size and colour, as plain values (nothing is drawn).
+// a sprite's size, colour and texture area, as plain values (nothing is drawn).
 using UnityEngine;
 
 public class SpriteRoot : MonoBehaviour
@@ -22,6 +22,24 @@ public class SpriteRoot : MonoBehaviour
 
 public class SimpleSprite : SpriteRoot
 {
+    public Texture2D texture;
+    public Vector2 pixelDimensions;
+    public Vector2 lowerLeftPixel;
+
+    public void SetTexture(Texture2D tex)
+    {
+        texture = tex;
+    }
+
+    public void SetPixelDimensions(int x, int y)
+    {
+        pixelDimensions = new Vector2(x, y);
+    }
+
+    public void SetLowerLeftPixel(int x, int y)
+    {
+        lowerLeftPixel = new Vector2(x, y);
+    }
 }
 
 public class PackedSprite : SpriteRoot
