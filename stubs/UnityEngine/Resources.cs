@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.Resources: assets loaded by path from <app folder>/Resources/<path>.<any
 // extension> (the build copies the game's Resources folders there); null when missing, as in Unity.
-// A TextAsset is the file's contents; stand-ins for other asset types add a loader to Loaders.
+// A TextAsset is the file's contents; a GameObject is a prefab (Prefabs.cs); stand-ins for other
+// asset types add a loader to Loaders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +11,10 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>Loaders for asset types other than TextAsset, by the type they make: each takes the path and returns the asset or null.</summary>
-        internal static readonly Dictionary<Type, Func<string, Object>> Loaders = new Dictionary<Type, Func<string, Object>>();
+        internal static readonly Dictionary<Type, Func<string, Object>> Loaders = new Dictionary<Type, Func<string, Object>>
+        {
+            { typeof(GameObject), Prefabs.Load },
+        };
 
         public static T Load<T>(string path) where T : Object
         {
