@@ -111,4 +111,25 @@ public class ViewTests : EngineTest
         Assert.Empty(Object.FindObjectsOfType<MessageDialog>());
         Assert.Equal(4, _manager.GetComponentsInChildren<Transform>(true).Length);
     }
+
+    [Fact]
+    public void ButtonShrinksWhilePressedAndComesBackWhileTimeStandsStill()
+    {
+        var button = new GameObject("Pause").AddComponent<UIButton>();
+        button.gameObject.AddComponent<ButtonHandler>();
+        EngineLoop.Frames(1);
+        Time.timeScale = 0;
+
+        var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
+        button.OnInput(ref ptr);
+        EngineLoop.Frames(12);
+        Assert.Equal(0.9f, button.transform.localScale.x, 3);
+
+        ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+        button.OnInput(ref ptr);
+        EngineLoop.Frames(3);
+        Assert.InRange(button.transform.localScale.x, 0.91f, 0.99f);
+        EngineLoop.Frames(9);
+        Assert.Equal(1f, button.transform.localScale.x, 3);
+    }
 }
