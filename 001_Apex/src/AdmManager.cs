@@ -41,7 +41,12 @@ public class AdmManager : MonoBehaviour {
 	public void Init() {
 	}
 
+	/// <summary>
+	/// There is no push service here: the device registers under its own id and answers as the
+	/// service would.
+	/// </summary>
 	public void Register() {
+		OnRegistrationSucceeded(SystemInfo.deviceUniqueIdentifier);
 	}
 
 	public void Unregister() {

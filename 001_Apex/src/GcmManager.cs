@@ -48,7 +48,12 @@ public class GcmManager : MonoBehaviour {
 	public void Init() {
 	}
 
+	/// <summary>
+	/// There is no push service here: the device registers under its own id and answers as the
+	/// service would.
+	/// </summary>
 	public void Register() {
+		OnRegistrationSucceeded(SystemInfo.deviceUniqueIdentifier);
 	}
 
 	public void Unregister() {

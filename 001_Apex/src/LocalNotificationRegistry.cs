@@ -48,30 +48,46 @@ public class LocalNotificationRegistry
     {
     }
 
+    /// <summary>
+    /// Reminders 2, 4 and 7 days from now, to bring a player back who stops playing.
+    /// </summary>
     public static void ScheduleRecaptures()
     {
+        AddNotification(NotificationType.D2_RE, TITLE, "The zombiens are back. Your party needs you!", DateTime.UtcNow.AddDays(2), true);
+        AddNotification(NotificationType.D4_RE, TITLE, "Your heroes are holding out without you. Come back and fight!", DateTime.UtcNow.AddDays(4), true);
+        AddNotification(NotificationType.D7_RE, TITLE, "A week without you and the zombiens are everywhere. Come back!", DateTime.UtcNow.AddDays(7), true);
     }
 
     public static void ScheduleDaily()
     {
-   
+        AddNotification(NotificationType.Daily, TITLE, "A new daily challenge is waiting for you.", DateTime.UtcNow.AddDays(1), true);
     }
 
     public static void ScheduleBiWeekly()
     {
-      
+        AddNotification(NotificationType.BiWeekly, TITLE, "The zombiens have grown stronger. Can you survive them?", DateTime.UtcNow.AddDays(14), true);
     }
 
     private const string TITLE = "Zombiens";
     private const string LOG_KEY = "LocalNotificationLogKey";
     private static Dictionary<string, long> _pendingNotifications = null;
 
+    /// <summary>
+    /// Hands the notification to the device for the time given (UTC); replace drops one already
+    /// scheduled under the same id.
+    /// </summary>
     public static void AddNotification(int id, string title, string message, DateTime scheduledFor, bool replace)
     {
+        if (replace)
+        {
+            CancelNotification(id);
+        }
+        LocalNotificationService.Schedule(id, title, message, scheduledFor);
     }
     public static void AddNotification(NotificationType id, string title, string message, DateTime scheduledFor, bool replace)
     {
         AddNotification(id.Key, title, message, scheduledFor, replace);
+        LogNotification(id, scheduledFor);
     }
 
     public static List<string> GetSentNotifications()
@@ -166,10 +182,12 @@ public class LocalNotificationRegistry
 
     public static void CancelNotification(NotificationType notificationType)
     {
+        CancelNotification(notificationType.Key);
     }
 
     public static void CancelNotification(int id)
     {
+        LocalNotificationService.Cancel(id);
     }
 
 

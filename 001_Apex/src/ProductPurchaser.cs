@@ -185,6 +185,13 @@ public class ProductPurchaser : BaseScript
             yield return null;
         }
 
+        if (router.Purchase.Result == PurchaseResult.SUCCESSFUL)
+        {
+            Product product = Product.GetProduct(router.ProductId);
+            Account.Instance.PrivateData.PurchaseLog.AddPurchase(AppController.AppStore, product.ProductId);
+            RewardProductOnClient(product);
+        }
+
         yield return router.Purchase;
     }
 
@@ -221,7 +228,7 @@ public class ProductPurchaser : BaseScript
 
     private IEnumerator RedeemProduct(string store, string receiptString, ProductPurchaseRouter router)
     {
-        var request = new ApplicationClient<ServerMessage, Account, ClientSDK.Renrevel.FriendData>.Requests.VerifyPurchaseRequest()
+        var request = new ApplicationClient<ServerMessage, Account, FriendData>.Requests.VerifyPurchaseRequest()
         {
             Store = store,
             StoreReceipt = receiptString

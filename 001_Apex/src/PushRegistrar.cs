@@ -20,19 +20,40 @@ public class PushRegistrar : BaseScript
     public void Start()
     {
         _lastEntryToApp = DateTime.UtcNow;
+        StartCoroutine(StartCo());
     }
 
+    /// <summary>
+    /// Registers with the build's push service a frame in, once AppController has read the build settings.
+    /// </summary>
     protected IEnumerator StartCo()
     {
         yield return null;
+
+        if (AppController.BuildSettings.IsAmazonBuild)
+        {
+            AdmManager.Instance.Register();
+        }
+        else
+        {
+            GcmManager.Instance.Register();
+        }
     }
 
     public void OnEnable()
     {
+        GcmManager.RegistrationSucceeded += OnRemoteRegistraionSucceeded;
+        GcmManager.RegistrationFailed += OnRemoteRegistrationFailed;
+        AdmManager.RegistrationSucceeded += OnRemoteRegistraionSucceeded;
+        AdmManager.RegistrationFailed += OnRemoteRegistrationFailed;
     }
 
     public void OnDisable()
     {
+        GcmManager.RegistrationSucceeded -= OnRemoteRegistraionSucceeded;
+        GcmManager.RegistrationFailed -= OnRemoteRegistrationFailed;
+        AdmManager.RegistrationSucceeded -= OnRemoteRegistraionSucceeded;
+        AdmManager.RegistrationFailed -= OnRemoteRegistrationFailed;
     }
 
     private void OnRemoteRegistrationFailed(string error)
@@ -75,7 +96,7 @@ public class PushRegistrar : BaseScript
 	 */
     private string GetDeviceIdPrefix()
     {
-        string result = string.Empty;
+        string result = AppController.BuildSettings.IsAmazonBuild ? "adm" : "gcm";
         return result;
     }
 

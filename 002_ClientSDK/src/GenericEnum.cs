@@ -30,6 +30,11 @@ public abstract class GenericEnum<TKey>
 
 	public string Name { get; private set; }
 
+	public override string ToString()
+	{
+		return Name;
+	}
+
 	/// <summary>
 	/// Returns null when no value of T has the key.
 	/// </summary>

@@ -32,6 +32,7 @@ public class ReachabilityManager : MonoBehaviour
 
     public void Start()
     {
+        ReachabilityBinding.Init();
     }
 
     private void OnNetworkStatusUpdated(string status)
