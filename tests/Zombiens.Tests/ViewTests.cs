@@ -8,37 +8,11 @@ public class ViewTests : EngineTest
     private readonly List<string> _ended = new List<string>();
     private DialogManager _manager;
 
-    /// <summary>The dialog manager with one message dialog, as the Dialog Manager prefab holds them, beside a UIManager.</summary>
-    private void BuildDialogManager()
+    /// <summary>The Dialog Manager prefab, loaded as DialogManager.Instance loads it, beside the scene's UIManager.</summary>
+    private void LoadDialogManager()
     {
-        EngineLoop.Build(() =>
-        {
-            new GameObject("UI").AddComponent<UIManager>();
-            var prefab = new GameObject("MessageDialog");
-            prefab.SetActive(false);
-            var dialog = prefab.AddComponent<MessageDialog>();
-            dialog.Title = Child(prefab, "Title").AddComponent<SpriteText>();
-            dialog.Message = Child(prefab, "Message").AddComponent<SpriteText>();
-            var ok = Child(prefab, "Ok").AddComponent<UIButton>();
-            ok.scriptWithMethodToInvoke = dialog;
-            ok.methodToInvoke = "OnButton";
-            dialog.ButtonText = Child(ok.gameObject, "Label").AddComponent<SpriteText>();
-
-            var go = new GameObject("Dialog Manager");
-            Child(go, "Camera").AddComponent<Camera>();
-            _manager = go.AddComponent<DialogManager>();
-            _manager.ClickCatcher = Child(go, "ClickCatcher").AddComponent<UIButton>();
-            _manager.ClickBlocker = Child(go, "ClickBlocker").AddComponent<UIButton>();
-            _manager.ClickBlockerAlpha = 0.5f;
-            go.GetComponent<ViewPrefabRegistry>().Prefabs.Add(prefab);
-        });
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
+        new GameObject("UI").AddComponent<UIManager>();
+        _manager = DialogManager.Instance;
     }
 
     /// <summary>Opens a message dialog as the game does, and notes "text=result" in _ended once its tracker's routine ends.</summary>
@@ -63,7 +37,7 @@ public class ViewTests : EngineTest
     [Fact]
     public void DialogShowsItsInputDimsTheScreenAndHandsBackWhatItsButtonChose()
     {
-        BuildDialogManager();
+        LoadDialogManager();
         Message("Welcome", true);
         EngineLoop.Frames(2);
 
@@ -88,7 +62,7 @@ public class ViewTests : EngineTest
     [Fact]
     public void TwoDialogsShowOneAfterTheOtherAndClearEndsOneNeverShown()
     {
-        BuildDialogManager();
+        LoadDialogManager();
         Message("first");
         Message("second");
         EngineLoop.Frames(2);
