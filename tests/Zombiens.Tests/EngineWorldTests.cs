@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -15,24 +14,6 @@ public class EngineWorldTests : EngineTest
         private void OnTriggerStay(Collider other) { if (!Calls.Contains("Stay " + other.name)) Calls.Add("Stay " + other.name); }
         private void OnTriggerExit(Collider other) { Calls.Add("Exit " + other.name); }
         private void DoAttackDamage() { Calls.Add("DoAttackDamage at " + GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime.ToString("0.0")); }
-    }
-
-    public enum Kind { Plain, Fancy }
-
-    private class PrefabProbe : MonoBehaviour
-    {
-        public int Count;
-        public Kind Kind;
-        public Vector3 Offset;
-        public string[] Sounds;
-        public Transform Hand;
-        public SphereCollider HandCollider;
-        [SerializeField] private float m_speed;
-        public bool Awoken;
-
-        public float Speed { get { return m_speed; } }
-
-        private void Awake() { Awoken = true; }
     }
 
     private static GameObject Body(string name, string layer, Vector3 position)
@@ -133,38 +114,19 @@ public class EngineWorldTests : EngineTest
     }
 
     [Fact]
-    public void PrefabLoadsAsATemplateAndInstantiatesWithItsValuesAndInnerReferences()
+    public void DialogManagerPrefabLoadsAsATemplateAndInstantiatesWithItsValuesAndReferences()
     {
-        var file = Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs", "Tests", "Probe.prefab.json");
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, @"{ ""layer"": ""Collision_Hero"", ""components"": [
-            { ""type"": ""PrefabProbe"", ""Count"": 3, ""Kind"": ""Fancy"", ""Offset"": [1, 2, 3], ""Sounds"": [""a"", ""b""],
-              ""Hand"": { ""ref"": ""Arm/Hand"" }, ""HandCollider"": { ""ref"": ""Arm/Hand"" }, ""m_speed"": 2.5 } ],
-          ""children"": [ { ""name"": ""Arm"", ""children"": [ { ""name"": ""Hand"", ""position"": [0, 1, 0],
-              ""components"": [ { ""type"": ""SphereCollider"", ""radius"": 0.25 } ] } ] } ] }");
-        try
-        {
-            var prefab = Resources.Load<GameObject>("Prefabs/Tests/Probe");
-            Assert.Same(prefab, Resources.Load<GameObject>("Prefabs/Tests/Probe"));
-            Assert.False(prefab.GetComponent<PrefabProbe>().Awoken);
-            Assert.Empty(UnityEngine.Object.FindObjectsOfType<PrefabProbe>());
+        // No DialogManager in the scene: Instance loads the prefab from Resources and instantiates it.
+        var manager = DialogManager.Instance;
+        var messagePrefab = Resources.Load<GameObject>("Prefabs/Dialogs/MessageDialog");
 
-            var copy = (GameObject)UnityEngine.Object.Instantiate(prefab, new Vector3(5f, 0f, 0f), Quaternion.identity);
-            var probe = copy.GetComponent<PrefabProbe>();
-
-            Assert.True(probe.Awoken);
-            Assert.Equal("Probe(Clone)", copy.name);
-            Assert.Equal(LayerMask.NameToLayer("Collision_Hero"), copy.layer);
-            Assert.Equal((3, Kind.Fancy, new Vector3(1f, 2f, 3f), 2.5f), (probe.Count, probe.Kind, probe.Offset, probe.Speed));
-            Assert.Equal(new[] { "a", "b" }, probe.Sounds);
-            Assert.Same(copy.transform.Find("Arm/Hand"), probe.Hand);
-            Assert.Same(probe.Hand.GetComponent<SphereCollider>(), probe.HandCollider);
-            Assert.Equal(0.25f, probe.HandCollider.radius);
-            Assert.Equal(new Vector3(5f, 1f, 0f), probe.Hand.position);
-        }
-        finally
-        {
-            File.Delete(file);
-        }
+        Assert.Equal("Dialog Manager(Clone)", manager.name);
+        Assert.Same(manager.transform.Find("ClickCatcher").GetComponent<UIButton>(), manager.ClickCatcher);
+        Assert.Equal(0.5f, manager.ClickBlockerAlpha);
+        Assert.True(manager.ViewCamera.orthographic);
+        Assert.Equal(LayerMask.GetMask("Dialogs"), manager.ViewCamera.cullingMask);
+        Assert.Same(messagePrefab, manager.GetComponent<ViewPrefabRegistry>().GetDialogPrefab("MESSAGE_DIALOG"));
+        Assert.Same(messagePrefab.transform.Find("Ok/Label").GetComponent<SpriteText>(), messagePrefab.GetComponent<MessageDialog>().ButtonText);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<MessageDialog>());
     }
 }
