@@ -125,26 +125,26 @@ public class FacebookProvider : AuthProviderBase {
 
                     Dictionary<string, object> profileMap = Json.GetDictionaryFromJson<string, object>(response.Text, false);
 
-                    Dictionary<string, object> pictureMap = Json.GetDictionaryFromJson<string, object>(profileMap["picture"].ToString(), false);
+                    Dictionary<string, object> pictureMap = (Dictionary<string, object>)profileMap["picture"];
 
-                    _parent.DisplayName = profileMap["first_name"].ToString();
+                    Response.DisplayName = _parent.DisplayName = profileMap["first_name"].ToString();
                     if(pictureMap.ContainsKey("data"))
                     {
-                        _parent.Picture = ((Dictionary<string, object>)pictureMap["data"])["url"].ToString();
+                        Response.Picture = _parent.Picture = ((Dictionary<string, object>)pictureMap["data"])["url"].ToString();
                     }
 
                     Response.Friends = new List<FriendEntry>();
 
                     // Parse friends.
-                    Dictionary<string, object> friendMap = Json.GetDictionaryFromJson<string, object>(profileMap["friends"].ToString(), false);
+                    Dictionary<string, object> friendMap = (Dictionary<string, object>)profileMap["friends"];
                     // Friends who have not installed the game become invite-only entries.
                     if (friendMap.Count > 0 && friendMap.ContainsKey("data"))
                     {
                         object[] values = (object[])friendMap["data"];
                         foreach (object _entry in values)
                         {
-                            Dictionary<string, object> entry = Json.GetDictionaryFromJson<string, object>(_entry.ToString());
-                            pictureMap = Json.GetDictionaryFromJson<string, object>(entry["picture"].ToString(), false);
+                            Dictionary<string, object> entry = (Dictionary<string, object>)_entry;
+                            pictureMap = (Dictionary<string, object>)entry["picture"];
                             FriendEntry friend = new FriendEntry
                             {
                                 Uid = entry["id"].ToString(),
@@ -159,6 +159,7 @@ public class FacebookProvider : AuthProviderBase {
                             Response.Friends.Add(friend);
                         }
                     }
+                    Success = true;
                 });
             }
             else

@@ -44,6 +44,11 @@ namespace ClientSDK.Renrevel {
     public string Uid;
     public string Name = string.Empty;
     public string Picture = string.Empty;
+    /// <summary>A friend who does not play yet and can only be invited.</summary>
+    public bool InviteOnly;
+    /// <summary>The player's own entry on the network the friend was found through.</summary>
+    [JsonFx.Json.JsonIgnore]
+    public object Provider;
   }
 
   public class Purchase {
