@@ -99,4 +99,10 @@ public static class FB
         }
         callback(new FBResult(s_graph(query, method, formData)));
     }
+
+    /// <summary>A post with a form (a photo upload); the graph sees the query alone.</summary>
+    public static void API(string query, Facebook.HttpMethod method, Facebook.FacebookDelegate callback, UnityEngine.WWWForm formData)
+    {
+        API(query, method, callback, (Dictionary<string, string>)null);
+    }
 }
