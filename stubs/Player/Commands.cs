@@ -15,6 +15,10 @@ public static class Commands
         { "frames", words => WaitFrames = int.Parse(words[0]) },
         { "press", ScreenCommands.Press },
         { "screen", ScreenCommands.Screen },
+        { "pause", words => EngineLoop.Pause(true) },
+        { "resume", words => EngineLoop.Pause(false) },
+        { "quality", DeviceCommands.Quality },
+        { "objects", DeviceCommands.Objects },
         { "key", words => Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), words[0], true), words.Length > 1 ? int.Parse(words[1]) : 1) },
         { "axis", words => Input.SetAxis(words[0], float.Parse(words[1], CultureInfo.InvariantCulture), words.Length > 2 ? int.Parse(words[2]) : 1) },
     };

@@ -11,5 +11,7 @@ public static class SceneBuilders
         EngineLoop.RegisterScene(Scenes.Launch.ToString(), (int)Scenes.Launch, LaunchScene.Build);
         EngineLoop.RegisterScene(Scenes.MainMenu.ToString(), (int)Scenes.MainMenu, MainMenuScene.Build);
         EngineLoop.RegisterScene(Scenes.studio.ToString(), (int)Scenes.studio, StudioScene.Build);
+        EngineLoop.RegisterScene(AndroidObbScene.Name, 4, AndroidObbScene.Build);
+        EngineLoop.RegisterScene(TestScene.Name, 5, TestScene.Build);
     }
 }
