@@ -29,6 +29,7 @@ public class ServerTests : EngineTest
 
     public ServerTests()
     {
+        Crypto.Init("test key");
         _connection = new GameObject("Connection").AddComponent<WWWConnection<Message, TestAccount>>();
         _connection.Config = new ServicesConfig(Url, "", 7, "access", "secret", false, "Test");
     }
@@ -55,6 +56,86 @@ public class ServerTests : EngineTest
             Providers = new List<ProviderEntry<FriendData>> { new ProviderEntry<FriendData> { Provider = ProviderType.RENREVEL, Uid = Guid.NewGuid().ToString() } }
         };
         return Await(new ApplicationClient<Message, TestAccount, FriendData>(_connection).Authenticate(request, null, null)).Response.Account;
+    }
+
+    private ApplicationClient<Message, TestAccount, FriendData> AppClient
+    {
+        get { return new ApplicationClient<Message, TestAccount, FriendData>(_connection); }
+    }
+
+    [Fact]
+    public void AccountsAreCreatedStoredAndKeptInVersion()
+    {
+        Assert.False(Await(AppClient.HealthCheck(null, null)).HasError);
+        var account = SignIn();
+        var other = SignIn();
+        Assert.Equal(1, account.Version);
+        Assert.Equal(account.Id, Await(AppClient.GetMe(account.AuthToken, null, null)).Response.Account.Id);
+        Assert.Null(Await(AppClient.GetAccount(other.Id, account.AuthToken, null, null)).Response.Account.AuthToken);
+
+        account.ClientData["color"] = "red";
+        var stored = Await(AppClient.UpdateAccount(account, account.Id, account.AuthToken, null, null)).Response.Account;
+        Assert.Equal(2, stored.Version);
+        Assert.Equal("red", Await(AppClient.GetMe(account.AuthToken, null, null)).Response.Account.ClientData["color"]);
+        Assert.Equal(HttpStatusCode.Conflict, Status(AppClient.UpdateAccount(account, account.Id, account.AuthToken, null, null)));
+
+        var facebook = new ApplicationClient<Message, TestAccount, FriendData>.Requests.UpdateProvidersRequest
+        {
+            Action = "add",
+            Providers = new List<ProviderEntry<FriendData>> { new ProviderEntry<FriendData> { Provider = ProviderType.FACEBOOK, Uid = Guid.NewGuid().ToString() } }
+        };
+        Assert.True(Await(AppClient.UpdateProviders(facebook, account.Id, account.AuthToken, null, null)).Response.Account.HasProvider(ProviderType.FACEBOOK));
+        Assert.Equal(HttpStatusCode.Conflict, Status(AppClient.UpdateProviders(facebook, other.Id, other.AuthToken, null, null)));
+        facebook.Action = null;
+        Assert.Equal(HttpStatusCode.BadRequest, Status(AppClient.UpdateProviders(facebook, account.Id, account.AuthToken, null, null)));
+        Assert.Equal(HttpStatusCode.NotFound, Status(AppClient.GetAccount("no-such-account", account.AuthToken, null, null)));
+    }
+
+    [Fact]
+    public void FriendsScoresMessagesAndPurchasesGoThroughTheServer()
+    {
+        var player = SignIn();
+        var friend = SignIn();
+        var friends = new ApplicationClient<Message, TestAccount, FriendData>.Requests.UpdateFriendsRequest
+        {
+            Networks = new Dictionary<ProviderType, List<FriendEntry>> { { ProviderType.RENREVEL, new List<FriendEntry> { new FriendEntry { Uid = friend.Providers[0].Uid } } } }
+        };
+        Await(AppClient.UpdateFriends(friends, player.Id, player.AuthToken, null, null));
+        Assert.Equal(friend.Id, Await(AppClient.GetFriends(player.Id, player.AuthToken, null, null)).Response.Accounts.Single().Id);
+
+        var board = Guid.NewGuid().ToString();
+        var scores = new ApplicationClient<Message, TestAccount, FriendData>.Requests.LeaderboardRequest
+        {
+            Leaderboards = new Dictionary<string, LeaderboardEntry<FriendData>[]> { { board, new[] { new LeaderboardEntry<FriendData> { Name = "Ann", Score = 30 }, new LeaderboardEntry<FriendData> { Name = "Ann", Score = 50 } } } }
+        };
+        Await(AppClient.ReportScores(scores, player.AuthToken, null, null));
+        scores.Leaderboards[board] = new[] { new LeaderboardEntry<FriendData> { Name = "Bo", Score = 40 } };
+        Await(AppClient.ReportScores(scores, friend.AuthToken, null, null));
+        var ranked = Await(AppClient.GetScores(player.AuthToken, board, LeaderboardFilter.global, null, null)).Response.Leaderboards.Single();
+        Assert.Equal(new[] { 50, 40 }, ranked.Scores.Select(score => score.Score));
+        Assert.Equal(HttpStatusCode.NotFound, Status(AppClient.GetScores(player.AuthToken, "no-such-board", LeaderboardFilter.global, null, null)));
+
+        var message = new ApplicationClient<Message, TestAccount, FriendData>.Requests.CreateMessageRequest(new[] { friend.Id }, "communication:csr", "hello", null, false);
+        Assert.Equal(1, Await(AppClient.CreateMessage(message, player.AuthToken, null, null)).Response.MessageCount);
+        Assert.Single(Await(AppClient.GetMessages(friend.AuthToken, null, null)).Response.Messages);
+        var unknown = new ApplicationClient<Message, TestAccount, FriendData>.Requests.AcceptMessagesRequest { MessageIds = new[] { "no-such-message" } };
+        Assert.Equal(HttpStatusCode.NotFound, Status(AppClient.AcceptMessages(unknown, friend.AuthToken, null, null)));
+
+        var purchase = new ApplicationClient<Message, TestAccount, FriendData>.Requests.VerifyPurchaseRequest { Store = "apple", StoreReceipt = "receipt" };
+        var verified = Await(AppClient.VerifyPurchase(purchase, player.Id, player.AuthToken));
+        Assert.False(verified.HasResponse);
+        Assert.Equal(HttpStatusCode.BadRequest, verified.Error.StatusCode);
+    }
+
+    [Fact]
+    public void DataFilesAreServedUnderTheirNameAndMd5()
+    {
+        var settings = Await(AppClient.GetSettings(null, null)).Response.Settings;
+        var data = Await(AppClient.GetDataFile(Url + "assets/" + settings.Data["zombiens"], null, null, 7500)).Response;
+        Assert.NotEmpty(Json.GetObjectFromJson<object[]>(data.Value));
+
+        var stale = Await(AppClient.GetDataFile(Url + "assets/zombiens.00000000000000000000000000000000.json", null, null, 7500));
+        Assert.Equal(HttpStatusCode.NotFound, stale.Error.StatusCode);
     }
 
     [Fact]
