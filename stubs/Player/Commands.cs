@@ -19,6 +19,7 @@ public static class Commands
         { "resume", words => EngineLoop.Pause(false) },
         { "quality", DeviceCommands.Quality },
         { "objects", DeviceCommands.Objects },
+        { "screenshot", DeviceCommands.Screenshot },
         { "key", words => Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), words[0], true), words.Length > 1 ? int.Parse(words[1]) : 1) },
         { "axis", words => Input.SetAxis(words[0], float.Parse(words[1], CultureInfo.InvariantCulture), words.Length > 2 ? int.Parse(words[2]) : 1) },
     };

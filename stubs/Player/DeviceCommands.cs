@@ -1,8 +1,10 @@
 // The Player's commands for what the device does around the game: `pause` and `resume` send
 // OnApplicationPause as when the app goes to the background and back, `quality [LOW|MEDIUM|HIGH|AUTO]`
-// prints or sets the game's quality level (Quality, kept in PlayerPrefs), and `objects` prints the scene's
-// active objects with their components.
+// prints or sets the game's quality level (Quality, kept in PlayerPrefs), `objects` prints the scene's
+// active objects with their components, and `screenshot [message]` takes the main camera's picture and
+// posts it to the player's Facebook photos (JalvoZaUtil.Screenshot).
 using System;
+using System.Collections;
 using System.Linq;
 using UnityEngine;
 
@@ -24,6 +26,18 @@ public static class DeviceCommands
         {
             Print(root, "");
         }
+    }
+
+    public static void Screenshot(string[] words)
+    {
+        var host = UnityEngine.Object.FindObjectOfType<MonoBehaviour>();
+        host.StartCoroutine(SnapAndPost(host, new JalvoZaUtil.Screenshot(), string.Join(" ", words)));
+    }
+
+    private static IEnumerator SnapAndPost(MonoBehaviour host, JalvoZaUtil.Screenshot screenshot, string message)
+    {
+        yield return host.StartCoroutine(screenshot.Snap(message));
+        screenshot.PostPhoto();
     }
 
     private static void Print(Transform transform, string indent)

@@ -13,5 +13,6 @@ public static class SceneBuilders
         EngineLoop.RegisterScene(Scenes.studio.ToString(), (int)Scenes.studio, StudioScene.Build);
         EngineLoop.RegisterScene(AndroidObbScene.Name, 4, AndroidObbScene.Build);
         EngineLoop.RegisterScene(TestScene.Name, 5, TestScene.Build);
+        EngineLoop.RegisterScene(IntroScene.Name, 6, IntroScene.Build);
     }
 }

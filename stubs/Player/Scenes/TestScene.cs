@@ -1,6 +1,7 @@
 // Builds a test scene for the game's small scripts that none of its scenes holds: Belronix (the
 // StatTracker check it logs), an FPS label, a model with ScaleForPhone, and a one-shot particle effect
-// that AutoPlayPS plays and AutoDestroyPS removes through the ObjMgr when it has finished.
+// that AutoPlayPS plays and AutoDestroyPS removes through the ObjMgr when it has finished; its main
+// camera is what `screenshot` takes.
 using UnityEngine;
 
 public static class TestScene
@@ -9,6 +10,10 @@ public static class TestScene
 
     public static void Build()
     {
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+
         new GameObject("Belronix").AddComponent<Belronix>();
         new GameObject("ObjectManager").AddComponent<ObjMgr>();
 
