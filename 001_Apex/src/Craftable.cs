@@ -2,6 +2,13 @@ using UnityEngine;
 
 public class Craftable : PlaceableItem {
 
+    /// <summary>
+    /// Path grid costs that placed items give the cells they cover; a defense gives 20.
+    /// </summary>
+    public enum Tag {
+        TRAP = 1
+    }
+
     public CraftingSpec CraftingSpec { get { return Spec as CraftingSpec; }}
     public float CraftPercent { get; private set; }
     

@@ -387,7 +387,7 @@ public class GameController : MonoSingleton<GameController>
 
     private void OnRoomUnlocked( Room room )
     {
-        WaveManager.Instance.ScanForTeleportationPoints();
+        StartCoroutine( WaveManager.Instance.ScanForTeleportationPoints() );
     }
 
     public Player GetPlayer() { return _player; }

@@ -104,7 +104,7 @@ public class HeroManager : MonoSingleton<HeroManager>
         return _activeParty.FirstOrDefault(x => x.IsPlayer);
     }
 
-    public HeroBase GetRandomHero( bool includePlayer )
+    public HeroBase GetRandomHero( bool includePlayer = true )
     {
         if ( _activeParty.Count > 0 )
         {

@@ -56,7 +56,7 @@ public class Resource : Item, IInteractable
         // load the weight table
         if (_weightTables == null)
         {
-            _weightTables = StaticData.GetDataFile<Dictionary<string, ResourceWeightedTable>>("ResourceDrops");
+            _weightTables = StaticData.GetDataFile<Dictionary<string, ResourceWeightedTable>>("ResourceDrops", "Data", false);
         }
         // check if the group exists in the table, if not, throw an error
         if (!_weightTables.ContainsKey(groupName))

@@ -3,7 +3,7 @@ public enum ResourceType
 	/// <summary>
 	/// With implicit numbering, inserting a member shifts every value after it.
 	/// </summary>
-	None,
+	UNKNOWN,
 	ScrapMetal,
 	Battery,
 	Wood,

@@ -64,7 +64,7 @@ public class Tutorial : MonoSingleton<Tutorial>
 		_initialized = true;
 	}
 
-	public bool ShouldShow(string tutorialStepId, bool sessionSpecific)
+	public bool ShouldShow(string tutorialStepId, bool sessionSpecific = false)
 	{
 		// Protect against scenes played directly from the editor
 		if (Account.Instance == null) { return false; }

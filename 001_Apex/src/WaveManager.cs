@@ -430,8 +430,7 @@ public class WaveManager : MonoSingleton<WaveManager> {
     }
 
     public ZombienBase SpawnZombien(string name) {
-        // An unknown name gives a null model and throws ArgumentNullException; this zombie is not
-        // tracked by the wave or its kill events.
+        // An unknown name gives a null model and throws ArgumentNullException.
         return SpawnZombien(_models.FirstOrDefault(x => x.Name == name), Vector3.zero);
     }
 
@@ -451,10 +450,12 @@ public class WaveManager : MonoSingleton<WaveManager> {
         var stats = (ZombienStats) zombien.Stats;
 
         stats.Init(model);
+        stats.EntityDied += OnZombienKilled;
         zombien.transform.position = worldPos;
 
         zombien.transform.parent = _zombienContainer;
 
+        _zombiens.Add(zombien);
         return zombien;
     }
 
