@@ -274,6 +274,7 @@ public partial class Analytics : MonoBehaviour
         TrackedEvent trackedEvent = CreateTrackedEvent(eventName, props, includeAllProps);
         if (trackedEvent != null)
 		{
+			Debug.Log("Analytics: track " + eventName);
 			EnqueueEvent(trackedEvent);
 		}		
     }
@@ -426,6 +427,7 @@ public partial class Analytics : MonoBehaviour
         int eventsToFlush = Mathf.Min(EVENT_BATCH_SIZE, queueLength);
         var eventRange = _queue.Events.GetRange(0, eventsToFlush);
         _queue.Events.RemoveRange(0, eventsToFlush);
+        Debug.Log("Analytics: sending " + eventsToFlush + " events to " + ClientSDK.Utils.Metrics.APIUrl);
 
         foreach (var evt in eventRange)
         {
