@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Drives the character model's Animator: the walking speed and the attack. The attack bool stays set
-/// until the Attack state plays, whose animation event lands a melee hit.
+/// Drives the character model's Animator: the walking speed and the attack, whose animation event
+/// lands a melee hit.
 /// </summary>
 public class EntityAnimator : BaseScript
 {
@@ -20,8 +20,6 @@ public class EntityAnimator : BaseScript
 
     protected Animator _animator;
 
-    private static readonly int AttackState = Animator.StringToHash("Base Layer.Attack");
-
     protected virtual void Awake()
     {
         _animator = GetComponentInChildren<Animator>();
@@ -38,19 +36,14 @@ public class EntityAnimator : BaseScript
         }
     }
 
+    /// <summary>
+    /// Plays the attack once; an attack asked for while one plays follows it.
+    /// </summary>
     public void Attack()
     {
         if (_animator)
         {
-            _animator.SetBool(Constants.AnimatorParams.Bool_Attack, true);
-        }
-    }
-
-    protected virtual void Update()
-    {
-        if (_animator && _animator.GetBool(Constants.AnimatorParams.Bool_Attack) && _animator.GetCurrentAnimatorStateInfo(0).nameHash == AttackState)
-        {
-            _animator.SetBool(Constants.AnimatorParams.Bool_Attack, false);
+            _animator.SetTrigger(Constants.AnimatorParams.Bool_Attack);
         }
     }
 }

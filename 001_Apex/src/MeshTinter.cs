@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Tints every material of the object's renderers (an item still being crafted shows tinted) until
+/// Tints the material of each of the object's renderers (an item still being crafted shows tinted) until
 /// ResetTint gives them back their own colours.
 /// </summary>
 public class MeshTinter : MonoBehaviour
@@ -15,11 +15,8 @@ public class MeshTinter : MonoBehaviour
     {
         foreach (Renderer r in GetComponentsInChildren<Renderer>())
         {
-            foreach (Material material in r.materials)
-            {
-                _original[material] = material.color;
-                material.color = Tint;
-            }
+            _original[r.material] = r.material.color;
+            r.material.color = Tint;
         }
     }
 

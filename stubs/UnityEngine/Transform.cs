@@ -38,6 +38,7 @@ namespace UnityEngine
         public Vector3 localEulerAngles
         {
             get { return m_localRotation.eulerAngles; }
+            set { m_localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 position
