@@ -24,6 +24,8 @@ public class AccountManager : BaseScript
         Instance = this;
 
         InvokeRepeating("GetFriends", FRIEND_REFRESH_INTERVAL, FRIEND_REFRESH_INTERVAL);
+        // The scheduled saves fall due here, checked once a second.
+        InvokeRepeating("SaveMonitor", 1, 1);
     }
 
     // This will let the system know we need to save the Account

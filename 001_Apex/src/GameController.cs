@@ -351,8 +351,9 @@ public class GameController : MonoSingleton<GameController>
         // Leaderboards
         if ( _flag == 0 )
         {
-            Account.Instance.ReportScore( LeaderboardId, Player.LocalPlayer.Score );
+            BaseJalvoZa<ServerMessage, Account>.Instance.ReportScore( LeaderboardId, Player.LocalPlayer.Score );
         }
+        AccountManager.ScheduleAccountSave( false );
 
         // Display Results
 
