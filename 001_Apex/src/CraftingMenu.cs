@@ -299,10 +299,11 @@ public class CraftingMenu : BaseScript
   private void OnItemPlaced(Item item)
   {
     // Without a selected hero, the placed item has no owner, so it is destroyed and nothing is
-    // charged. The _crafting flag stays set in this case.
+    // charged; the craft ends there.
     if (!InputHandler.Instance.SelectedHero)
     {
       GameObject.Destroy(item.gameObject);
+      _crafting = false;
       return;
     }
     

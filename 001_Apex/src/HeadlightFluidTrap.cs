@@ -28,6 +28,9 @@ public class HeadlightFluidTrap : Trap
             SoundManager.PlaySFX(TrapTriggeredSound[new System.Random().Next(0, TrapTriggeredSound.Length)]);
         }
         
+        // The dose is given at once, so the trap is ready again while activations remain.
+        _active = false;
+
         // Checked after counting this activation, so the trap destroys itself on its last allowed
         // use.
         if(CanTrigger() == false)

@@ -62,10 +62,9 @@ public class Trap : Craftable, IInteractable
     private ZombienBase _tripper;
 
     /// <summary>
-    /// Flat amount taken from the owner's stats; it is added to the spec damage, not multiplied
-    /// with it.
+    /// Multiplier taken from the owner's stats, applied to the spec damage as weapons apply it.
     /// </summary>
-    private float _damageMod;
+    private float _damageMod = 1f;
 
     public TrapSpec TrapSpec
     {
@@ -74,8 +73,8 @@ public class Trap : Craftable, IInteractable
 
     public float ModifiedDamage
     {
-        // Example: spec damage 50 plus a modifier of 10 gives 60 before any area falloff.
-        get { return TrapSpec.Damage + _damageMod; }
+        // Example: spec damage 50 with a modifier of 1.2 gives 60 before any area falloff.
+        get { return TrapSpec.Damage * _damageMod; }
     }
 
     protected override void Awake()
