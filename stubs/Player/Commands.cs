@@ -22,6 +22,11 @@ public static class Commands
         { "screenshot", DeviceCommands.Screenshot },
         { "key", words => Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), words[0], true), words.Length > 1 ? int.Parse(words[1]) : 1) },
         { "axis", words => Input.SetAxis(words[0], float.Parse(words[1], CultureInfo.InvariantCulture), words.Length > 2 ? int.Parse(words[2]) : 1) },
+        { "tap", GestureCommands.Tap },
+        { "drag", GestureCommands.Drag },
+        { "twist", GestureCommands.Twist },
+        { "pinch", GestureCommands.Pinch },
+        { "hold", GestureCommands.Hold },
     };
 
     /// <summary>Set by `quit` (and by the end of input): the Player ends.</summary>
