@@ -50,6 +50,7 @@ public class DisableEffects : MonoBehaviour
 		}
 
 		AddGlow();
+		StartCoroutine(MonitorFramerate());
 	}
 
 	/// <summary>

@@ -1,7 +1,7 @@
-// Builds a test scene for the game's small scripts that none of its scenes holds: Belronix (the
-// StatTracker check it logs), an FPS label, a model with ScaleForPhone, and a one-shot particle effect
-// that AutoPlayPS plays and AutoDestroyPS removes through the ObjMgr when it has finished; its main
-// camera is what `screenshot` takes.
+// Builds a test scene for the game's small scripts that none of its scenes holds: a main camera with
+// DisableEffects (its glow is kept at HIGH quality only), Belronix (the StatTracker check it logs), an FPS
+// label, a model with ScaleForPhone, and an explosion (the effect prefab, which AutoPlayPS plays and
+// AutoDestroyPS removes once it has finished). The camera is also what `screenshot` takes.
 using UnityEngine;
 
 public static class TestScene
@@ -13,9 +13,12 @@ public static class TestScene
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
+        camera.AddComponent<DisableEffects>().Features = new[]
+        {
+            new DisableEffects.QualityControlledEffect { EffectName = "SelectiveGlow", MinQuality = Quality.GameQuality.HIGH },
+        };
 
         new GameObject("Belronix").AddComponent<Belronix>();
-        new GameObject("ObjectManager").AddComponent<ObjMgr>();
 
         var fps = new GameObject("FPS");
         fps.AddComponent<SpriteText>();
@@ -23,12 +26,6 @@ public static class TestScene
 
         new GameObject("Model").AddComponent<ScaleForPhone>().Scale = 0.8f;
 
-        var effect = new GameObject("Effect");
-        var particles = effect.AddComponent<ParticleSystem>();
-        particles.loop = false;
-        particles.duration = 1f;
-        particles.startLifetime = 0.5f;
-        effect.AddComponent<AutoPlayPS>();
-        effect.AddComponent<AutoDestroyPS>();
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Effects/Explosion"));
     }
 }
