@@ -64,9 +64,7 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { m_parameters[id] = value ? 1f : 0f; }
-        public bool GetBool(string name) { return Parameter(StringToHash(name)) != 0f; }
         public void SetFloat(string name, float value) { m_parameters[StringToHash(name)] = value; }
-        public void SetInteger(string name, int value) { m_parameters[StringToHash(name)] = value; }
 
         /// <summary>Sets the trigger until a transition that tests it is taken.</summary>
         public void SetTrigger(string name) { m_parameters[StringToHash(name)] = 1f; m_triggers.Add(StringToHash(name)); }

@@ -1,8 +1,6 @@
 // Stands in for UnityEngine.Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer, TrailRenderer).
 // Nothing is drawn: a renderer holds its materials and whether it is enabled, and its bounds are the
 // box of its transform (a unit mesh scaled by the transform).
-using System;
-
 namespace UnityEngine
 {
     public class Renderer : Component
@@ -28,31 +26,18 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The renderer's own copies of its materials, made on first use so changes reach this renderer only, as in Unity.</summary>
-        public Material[] materials
+        /// <summary>The renderer's own copy of its first material, made on first use so changes reach this renderer only, as in Unity.</summary>
+        public Material material
         {
             get
             {
                 if (!m_ownMaterial)
                 {
-                    sharedMaterials = Array.ConvertAll(sharedMaterials, shared => shared is null ? null : new Material(shared));
+                    var shared = sharedMaterial;
+                    sharedMaterial = shared is null ? new Material(Shader.Find("Diffuse")) : new Material(shared);
                     m_ownMaterial = true;
                 }
-                return sharedMaterials;
-            }
-        }
-
-        /// <summary>The renderer's own copy of its first material (a new one when it has none).</summary>
-        public Material material
-        {
-            get
-            {
-                if (sharedMaterial is null)
-                {
-                    sharedMaterial = new Material(Shader.Find("Diffuse"));
-                    m_ownMaterial = true;
-                }
-                return materials[0];
+                return sharedMaterial;
             }
             set { sharedMaterial = value; }
         }

@@ -1,21 +1,11 @@
 using System;
-using System.Collections.Generic;
+using Apex.Common;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The engine's world: camera projection and raycasts (the tap path), overlaps, trigger messages, Animator events, prefabs.</summary>
 public class EngineWorldTests : EngineTest
 {
-    private class Receiver : MonoBehaviour
-    {
-        public List<string> Calls = new List<string>();
-
-        private void OnTriggerEnter(Collider other) { Calls.Add("Enter " + other.name); }
-        private void OnTriggerStay(Collider other) { if (!Calls.Contains("Stay " + other.name)) Calls.Add("Stay " + other.name); }
-        private void OnTriggerExit(Collider other) { Calls.Add("Exit " + other.name); }
-        private void DoAttackDamage() { Calls.Add("DoAttackDamage at " + GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).normalizedTime.ToString("0.0")); }
-    }
-
     private static GameObject Body(string name, string layer, Vector3 position)
     {
         var go = new GameObject(name, typeof(SphereCollider));
@@ -64,53 +54,47 @@ public class EngineWorldTests : EngineTest
     }
 
     [Fact]
-    public void AMoverOverlappingATriggerSendsEnterStayAndExit()
+    public void AMoverPassingThroughATriggerGetsItsEnterAndExit()
     {
-        var trap = new GameObject("Trap", typeof(BoxCollider), typeof(Receiver));
-        trap.GetComponent<BoxCollider>().isTrigger = true;
-        var wall = new GameObject("Wall", typeof(BoxCollider));
+        var zone = new GameObject("Zone", typeof(BoxCollider), typeof(AttributeManipulatingTrigger));
+        zone.GetComponent<BoxCollider>().isTrigger = true;
+        zone.GetComponent<AttributeManipulatingTrigger>().applies = (AttributeMask)1;
+        // The wall overlaps the zone too, but neither moves: no message between them.
+        var wall = new GameObject("Wall", typeof(BoxCollider), typeof(AttributedComponent));
         wall.transform.position = new Vector3(0f, 0f, 0.5f);
-        var zombie = new GameObject("Zombie", typeof(CharacterController), typeof(Receiver));
+        var zombie = new GameObject("Zombie", typeof(CharacterController), typeof(AttributedComponent));
         zombie.transform.position = new Vector3(-3f, 0f, 0f);
+        var attributes = zombie.GetComponent<AttributedComponent>();
 
         EngineLoop.Frames(3);
         zombie.GetComponent<CharacterController>().Move(new Vector3(3f, 0f, 0f));
         EngineLoop.Frames(3);
+        Assert.Equal((AttributeMask)1, attributes.attributes);
         zombie.GetComponent<CharacterController>().Move(new Vector3(3f, 0f, 0f));
         EngineLoop.Frames(3);
 
-        // The wall overlaps the trap too, but neither moves: no message between them.
-        Assert.Equal(new[] { "Enter Zombie", "Stay Zombie", "Exit Zombie" }, trap.GetComponent<Receiver>().Calls);
-        Assert.Equal(new[] { "Enter Trap", "Stay Trap", "Exit Trap" }, zombie.GetComponent<Receiver>().Calls);
+        Assert.Equal(AttributeMask.None, attributes.attributes);
+        Assert.Equal(AttributeMask.None, wall.GetComponent<AttributedComponent>().attributes);
     }
 
     [Fact]
-    public void AnimatorPlaysTheTriggeredStateAndSendsItsEvent()
+    public void AZombiesAttackAnimationSendsItsHitEventOnce()
     {
-        var trap = new GameObject("Trap", typeof(Animator), typeof(Receiver));
-        var animator = trap.GetComponent<Animator>();
-        animator.states = new[]
-        {
-            new Animator.State { name = "Idle", loop = true },
-            new Animator.State { name = "Trigger", length = 0.5f, events = new[] { new Animator.Event { normalizedTime = 0.5f, functionName = "DoAttackDamage" } } },
-        };
-        animator.transitions = new[]
-        {
-            new Animator.Transition { from = "Idle", to = "Trigger", parameter = "triggerTrap" },
-            new Animator.Transition { from = "Trigger", to = "Idle", parameter = "triggerTrap", mode = AnimatorConditionMode.IfNot },
-        };
-        int trigger = Animator.StringToHash("Base Layer.Trigger");
+        StaticData.Init(true);
+        Assert.True(EngineLoop.RunUntil(() => StaticData.HasData, 5f));
+        var grunt = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Zombiens/Grunt"));
+        int hits = 0;
+        grunt.GetComponentInChildren<AnimationEventForwarder>().DoAttackDamage += () => hits++;
+        var animator = grunt.GetComponentInChildren<Animator>();
+        EngineLoop.Frames(5);
 
-        EngineLoop.Frames(10);
-        animator.SetBool(Animator.StringToHash("triggerTrap"), true);
+        grunt.GetComponent<EntityAnimator>().Attack();
         EngineLoop.Frame();
-        Assert.Equal(trigger, animator.GetCurrentAnimatorStateInfo(0).nameHash);
-        Assert.True(EngineLoop.RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1f, 1f));
-        animator.SetBool(Animator.StringToHash("triggerTrap"), false);
-        EngineLoop.Frame();
+        Assert.Equal(Animator.StringToHash("Base Layer.Attack"), animator.GetCurrentAnimatorStateInfo(0).nameHash);
+        EngineLoop.Frames(60);
 
-        Assert.NotEqual(trigger, animator.GetCurrentAnimatorStateInfo(0).nameHash);
-        Assert.Equal(new[] { "DoAttackDamage at 0.5" }, trap.GetComponent<Receiver>().Calls);
+        Assert.Equal(1, hits);
+        Assert.Equal(Animator.StringToHash("Base Layer.Idle"), animator.GetCurrentAnimatorStateInfo(0).nameHash);
     }
 
     [Fact]
