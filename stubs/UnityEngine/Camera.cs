@@ -39,18 +39,13 @@ namespace UnityEngine
             get { return Screen.height; }
         }
 
-        public float aspect
-        {
-            get { return (float)pixelWidth / pixelHeight; }
-        }
-
         /// <summary>Half the view's width and height at distance 1 (perspective) or at any distance (orthographic).</summary>
         private Vector2 HalfSize
         {
             get
             {
                 float half = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-                return new Vector2(half * aspect, half);
+                return new Vector2(half * pixelWidth / pixelHeight, half);
             }
         }
 
@@ -64,7 +59,7 @@ namespace UnityEngine
         }
 
         /// <summary>A world point as a viewport point (0..1 across the view), z its distance in front of the camera.</summary>
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        private Vector3 WorldToViewportPoint(Vector3 position)
         {
             var half = HalfSize;
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);

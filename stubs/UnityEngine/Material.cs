@@ -36,7 +36,7 @@ namespace UnityEngine
             return m_colors.ContainsKey(propertyName);
         }
 
-        public Color GetColor(string propertyName)
+        private Color GetColor(string propertyName)
         {
             Color value;
             return m_colors.TryGetValue(propertyName, out value) ? value : default(Color);

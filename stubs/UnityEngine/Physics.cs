@@ -232,11 +232,6 @@ namespace UnityEngine
             get { return m_point; }
         }
 
-        public float distance
-        {
-            get { return m_distance; }
-        }
-
         /// <summary>The transform of the hit collider's Rigidbody, or of the collider itself when it has none.</summary>
         public Transform transform
         {
