@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ClientSDK.Renrevel;
+using ClientSDK.Utils;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Sessions in the studio scene, run by GameController and the frame loop.
+/// </summary>
+public class SessionTests : EngineTest
+{
+    private static HeroBase PlayerHero
+    {
+        get { return HeroManager.Instance.GetPlayerHero(); }
+    }
+
+    private static void StartSession(GameController.GameMode mode = GameController.GameMode.SURVIVAL)
+    {
+        Crypto.Init("test key");
+        var account = new Account { PrivateData = new PrivatePlayerState(), PublicData = new PublicPlayerState() };
+        PlayerPrefs.SetString(Account.ACCOUNT_KEY, Json.GetJsonString(account));
+        Account.Load().MoveNext();
+        GameController.SetGameMode(mode);
+        SceneBuilders.Register();
+        Application.LoadLevel("studio");
+        EngineLoop.Frames(2);
+    }
+
+    private static bool Run(Func<bool> condition, float seconds)
+    {
+        return EngineLoop.RunUntil(condition, seconds);
+    }
+
+    [Fact]
+    public void AWaveComesAtItsCountdownWithZombiensDrawnByItsDifficulty()
+    {
+        StartSession();
+        var waves = WaveManager.Instance;
+        ZombienBase[] spawned = null;
+        waves.NewWave += () => spawned = Object.FindObjectsOfType<ZombienBase>();
+
+        Assert.False(Run(() => waves.TotalWaves > 0, waves.SecondsUntilFirstWave - 1));
+        Assert.True(Run(() => spawned != null, 5f));
+
+        var models = spawned.Select(z => DataCache.Find<Zombien>(z.Stats.Id)).ToList();
+        Assert.All(models, m => Assert.True(m.MinWave <= 1 && m.MinCycle <= 1));
+        float rating = models.Sum(m => m.DifficultyRating);
+        Assert.True(rating >= waves.WaveRating && rating - models.Last().DifficultyRating < waves.WaveRating);
+        Assert.Equal(spawned.Length, waves.EnemiesRemaining);
+    }
+
+    [Fact]
+    public void TheSameDailySeedBringsTheSameWave()
+    {
+        var waves = new List<string>();
+        for (int session = 0; session < 2; session++)
+        {
+            EngineLoop.Reset();
+            StartSession(GameController.GameMode.DAILY_CHALLENGE);
+            string wave = null;
+            var points = WaveManager.Instance.TeleportationPoints.Cast<Transform>().ToArray();
+            WaveManager.Instance.NewWave += () => wave = string.Join(" ", Object.FindObjectsOfType<ZombienBase>().Select(z =>
+                z.ZombienType + "@" + points.OrderBy(p => Vector3.Distance(p.position, z.transform.position)).First().name))
+                + " next in " + Mathf.CeilToInt(WaveManager.Instance.TimeToNextWave);
+            Assert.True(Run(() => wave != null, WaveManager.Instance.SecondsUntilFirstWave + 5));
+            waves.Add(wave);
+        }
+
+        Assert.Equal(waves[0], waves[1]);
+    }
+
+    [Fact]
+    public void AKillGivesCashXpScoreAndLoot()
+    {
+        StartSession();
+        var grunt = DataCache.Find<Zombien>("grunt");
+        grunt.MinLootDrops = grunt.MaxLootDrops = 2;
+        var zombien = WaveManager.Instance.SpawnZombien(grunt, PlayerHero.transform.position + new Vector3(0f, 0f, 15f));
+
+        Assert.True(Run(() => !zombien, 30f));
+
+        Assert.Equal(grunt.Cash, Player.LocalPlayer.Cash);
+        Assert.Equal(grunt.Score, Player.LocalPlayer.Score);
+        Assert.Equal(grunt.Xp, ((HeroStats) PlayerHero.Stats).XP);
+        Assert.Equal(2, Object.FindObjectsOfType<Resource>().Length);
+    }
+
+    [Fact]
+    public void APaidDoorOpensItsRoomAndAHeroJoins()
+    {
+        StartSession();
+        var room = Object.FindObjectsOfType<Room>().First(r => r.Type == Constants.RoomType.Locked);
+        var door = room.Doors[0];
+
+        PlayerHero.Order_UnlockDoor(door);
+        Assert.False(Run(() => door.IsOpen, 5f));
+
+        Player.LocalPlayer.EarnCash(door.GetCost() + 7);
+        PlayerHero.Order_UnlockDoor(door);
+        Assert.True(Run(() => door.IsOpen, 5f));
+
+        Assert.Equal(Constants.RoomType.Available, room.Type);
+        Assert.Equal(7, Player.LocalPlayer.Cash);
+        Assert.Equal(2, HeroManager.Instance.ActiveParty.Length);
+    }
+
+    [Fact]
+    public void ADispenserSellsItsWeapon()
+    {
+        StartSession();
+        var dispenser = Object.FindObjectsOfType<WeaponDispenser>().First();
+        var equipper = PlayerHero.GetComponent<Equipper>();
+        Player.LocalPlayer.EarnCash(dispenser.Spec.Cost);
+
+        PlayerHero.Order_BuyWeapon(dispenser);
+
+        Assert.True(Run(() => equipper.Weapon.Spec == dispenser.Spec, 5f));
+        Assert.Equal(0, Player.LocalPlayer.Cash);
+    }
+}
