@@ -1,11 +1,82 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using ClientSDK.Renrevel;
+using ClientSDK.Utils;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start of the game: the rules it rests on.
+/// The start of the game: the Launch scene as the Player builds it, run through the frame loop with
+/// the Local environment pointed at the server stand-in started in this process; and the rules the
+/// start rests on.
 /// </summary>
 public class LaunchTests : EngineTest
 {
+    private static readonly WebApplication App = Server.Program.Start("http://127.0.0.1:0");
+    private static readonly string Url = App.Urls.First() + "/";
+
+    /// <summary>
+    /// Starts the app as the Player does, with the Local environment's addresses at url, and runs
+    /// frames until MainMenu is loaded.
+    /// </summary>
+    private static void Launch(string url)
+    {
+        BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.Local;
+        BuildConfig.ActiveConfig.ApiServer = url;
+        BuildConfig.ActiveConfig.AssetServer = url + "assets/";
+        BuildConfig.ActiveConfig.MetricsUrl = url + "v2/metrics";
+        // A new process has never polled the server for data.
+        typeof(StaticData).GetField("s_lastPoll", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.MinValue);
+
+        SceneBuilders.Register();
+        Application.LoadLevel(Scenes.Launch.ToString());
+        Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == Scenes.MainMenu.ToString(), 20f, true));
+    }
+
+    [Fact]
+    public void LaunchLoadsMainMenuWithTheDataAndTracksTheInstallOnTheServer()
+    {
+        var backend = App.Services.GetRequiredService<Server.Backend>();
+        Launch(Url);
+
+        Assert.Equal(9, DataCache.Find<Hero>().Count);
+        Assert.Equal(6, DataCache.Find<Zombien>().Count);
+        Assert.Equal(4, DataCache.Find<TrapSpec>().Count);
+        Assert.Equal(7, StaticData.TutorialSettings.OrderedSteps.Length);
+        Assert.Equal(AppController.AppUpdateState.INSTALLED, AppController.AppState);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<Analytics>());
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<AccountManager>());
+
+        Assert.True(EngineLoop.RunUntil(() => LocalStorage.Instance.HasKey("download_zombiens")
+            && backend.MetricsEvents.Any(e => e.Key == "18_install" && (string)e.Value["tracking_id"] == PlayerPrefs.GetString("Analytics.TrackingId")), 15f, true));
+    }
+
+    [Fact]
+    public void WithTheServerDownTheGameStartsOnItsOwnData()
+    {
+        Launch("http://127.0.0.1:1/");
+
+        Assert.Equal(9, DataCache.Find<Hero>().Count);
+        Assert.False(LocalStorage.Instance.HasKey("download_heroes"));
+        Assert.Equal("1.0.0", PlayerPrefs.GetString("game_installed"));
+    }
+
+    [Fact]
+    public void ANewVersionIsTrackedAsAnUpdateAndTheSameVersionAsNothing()
+    {
+        PlayerPrefs.SetString("game_installed", "0.9");
+        Launch(Url);
+        Assert.Equal(AppController.AppUpdateState.UPDATED, AppController.AppState);
+        Assert.Equal("1.0.0", PlayerPrefs.GetString("game_installed"));
+
+        EngineLoop.Reset();
+        Launch(Url);
+        Assert.Equal(AppController.AppUpdateState.CURRENT, AppController.AppState);
+    }
+
     [Fact]
     public void AdminFlagsAreInForceOnlyWhereTheEnvironmentAllowsThem()
     {
