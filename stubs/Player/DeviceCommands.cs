@@ -1,11 +1,14 @@
 // The Player's commands for what the device does around the game: `pause` and `resume` send
 // OnApplicationPause as when the app goes to the background and back, `quality [LOW|MEDIUM|HIGH|AUTO]`
 // prints or sets the game's quality level (Quality, kept in PlayerPrefs), `objects` prints the scene's
-// active objects with their components, and `screenshot [message]` takes the main camera's picture and
-// posts it to the player's Facebook photos (JalvoZaUtil.Screenshot).
+// active objects with their components, `screenshot [message]` takes the main camera's picture and
+// posts it to the player's Facebook photos (JalvoZaUtil.Screenshot); `buy <product id>` and `restore` go
+// to the app store through the ProductPurchaser, and `promo <id> <code>` grants the account a promo whose
+// code is right.
 using System;
 using System.Collections;
 using System.Linq;
+using ClientSDK.Renrevel;
 using UnityEngine;
 
 public static class DeviceCommands
@@ -38,6 +41,33 @@ public static class DeviceCommands
     {
         yield return host.StartCoroutine(screenshot.Snap(message));
         screenshot.PostPhoto();
+    }
+
+    public static void Buy(string[] words)
+    {
+        var purchaser = UnityEngine.Object.FindObjectOfType<ProductPurchaser>();
+        purchaser.StartCoroutine(WaitAndPrint(purchaser, ProductPurchaser.Purchase(Product.GetProduct(words[0]))));
+    }
+
+    private static IEnumerator WaitAndPrint(MonoBehaviour host, AsyncRoutine<ProductPurchase> purchase)
+    {
+        yield return host.StartCoroutine(purchase);
+        Console.WriteLine("purchase of " + purchase.Value.ProductId + ": " + purchase.Value.Result
+            + "; bought: " + Account.Instance.PrivateData.PurchaseLog.HasPurchasedProduct(purchase.Value.ProductId));
+    }
+
+    public static void Restore(string[] words)
+    {
+        UnityEngine.Object.FindObjectOfType<ProductPurchaser>().RestorePurchases();
+    }
+
+    public static void Promo(string[] words)
+    {
+        if (PromoCodes.IsCodeForId(words[0], words[1]))
+        {
+            Account.Instance.PrivateData.GrantPromo(words[0]);
+        }
+        Console.WriteLine("promo " + words[0] + ": " + (Account.Instance.PrivateData.HasPromo(words[0]) ? "granted" : "not granted"));
     }
 
     private static void Print(Transform transform, string indent)

@@ -14,5 +14,6 @@ public static class SceneBuilders
         EngineLoop.RegisterScene(AndroidObbScene.Name, 4, AndroidObbScene.Build);
         EngineLoop.RegisterScene(TestScene.Name, 5, TestScene.Build);
         EngineLoop.RegisterScene(IntroScene.Name, 6, IntroScene.Build);
+        EngineLoop.RegisterScene(QuavivoScene.Name, 7, QuavivoScene.Build);
     }
 }

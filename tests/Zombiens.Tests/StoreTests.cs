@@ -1,18 +1,93 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using ClientSDK.Utils;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// The store and the device around the game, in the Launch scene as the Player builds it (with its
+/// server down: neither needs one) and an account, as after login.
+/// </summary>
 public class StoreTests : EngineTest
 {
-    [Fact]
-    public void RecapturesAreScheduledOnceEachAndNoneIsSentYet()
+    private static void LaunchWithAccount(DateTime createdAt)
     {
-        LocalNotificationRegistry.ScheduleRecaptures();
-        LocalNotificationRegistry.ScheduleRecaptures();
+        BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.Local;
+        BuildConfig.ActiveConfig.ApiServer = BuildConfig.ActiveConfig.AssetServer = BuildConfig.ActiveConfig.MetricsUrl = "http://127.0.0.1:1/";
+        SceneBuilders.Register();
+        Application.LoadLevel(Scenes.Launch.ToString());
+        Assert.True(EngineLoop.RunUntil(() => StaticData.HasData, 10f, true));
+        Account.Init(Json.GetObjectFromJson<Account>("{\"CreatedAt\":\"" + createdAt.ToString("o") + "\"}"));
+    }
 
-        var d2 = LocalNotificationService.Scheduled.FindAll(n => n.Id == LocalNotificationRegistry.NotificationType.D2_RE.Key);
-        Assert.Single(d2);
-        Assert.InRange(d2[0].FireTime, DateTime.UtcNow.AddDays(2).AddMinutes(-1), DateTime.UtcNow.AddDays(2));
+    private static ProductPurchase Buy(string productId)
+    {
+        var purchase = ProductPurchaser.Purchase(Product.GetProduct(productId));
+        UnityEngine.Object.FindObjectOfType<ProductPurchaser>().StartCoroutine(purchase);
+        EngineLoop.Frames(2);
+        return purchase.Value;
+    }
+
+    [Fact]
+    public void TheUnpaidStoreRefusesAPurchase()
+    {
+        LaunchWithAccount(DateTime.UtcNow);
+
+        Assert.Equal(PurchaseResult.FAILED, Buy("parking_lot").Result);
+        Assert.False(Account.Instance.PrivateData.PurchaseLog.HasPurchased);
+    }
+
+    [Fact]
+    public void APaidPurchaseIsLoggedSavedAndUnlocksWhatItSells()
+    {
+        GoogleIAB.AnswerPaid(true);
+        try
+        {
+            LaunchWithAccount(DateTime.UtcNow);
+
+            var purchase = Buy("parking_lot");
+            Assert.Equal(PurchaseResult.SUCCESSFUL, purchase.Result);
+            Assert.Contains("parking_lot", purchase.Receipt);
+            Assert.Equal(0.99f, Account.Instance.PrivateData.PurchaseLog.PurchaseTotal);
+            var saved = Json.GetObjectFromJson<Account>(PlayerPrefs.GetString(Account.ACCOUNT_KEY));
+            Assert.True(saved.PrivateData.PurchaseLog.HasPurchasedProduct("parking_lot"));
+        }
+        finally
+        {
+            GoogleIAB.AnswerPaid(false);
+        }
+    }
+
+    [Fact]
+    public void ARestoreFromTheUnpaidStoreRestoresNothing()
+    {
+        LaunchWithAccount(DateTime.UtcNow);
+        var restored = new List<string>();
+        IAPInterface.PurchaseRestored += restored.Add;
+
+        UnityEngine.Object.FindObjectOfType<ProductPurchaser>().RestorePurchases();
+        EngineLoop.Frames(2);
+        IAPInterface.PurchaseRestored -= restored.Add;
+
+        Assert.Empty(restored);
+        Assert.False(Account.Instance.PrivateData.PurchaseLog.HasPurchased);
+    }
+
+    [Fact]
+    public void PausingTheGameOfAFortnightOldAccountSchedulesEachReminderOnce()
+    {
+        LaunchWithAccount(DateTime.UtcNow.AddDays(-15));
+        LocalNotificationService.Scheduled.Clear();
+
+        EngineLoop.Pause(true);
+        EngineLoop.Pause(false);
+
+        var types = LocalNotificationRegistry.NotificationType.Values;
+        Assert.Equal(new[] { "D2_RE", "D4_RE", "D7_RE", "Daily", "BiWeekly" },
+            LocalNotificationService.Scheduled.Select(n => types.Single(t => t.Key == n.Id).Name));
+        Assert.InRange(LocalNotificationService.Scheduled.Last().FireTime, DateTime.UtcNow.AddDays(14).AddMinutes(-1), DateTime.UtcNow.AddDays(14));
         Assert.Empty(LocalNotificationRegistry.GetSentNotifications());
     }
 }
