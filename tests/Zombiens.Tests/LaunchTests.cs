@@ -22,7 +22,7 @@ public class LaunchTests : EngineTest
     /// Starts the app as the Player does, with the Local environment's addresses at url, and runs
     /// frames until MainMenu is loaded.
     /// </summary>
-    private static void Launch(string url)
+    internal static void Launch(string url)
     {
         BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.Local;
         BuildConfig.ActiveConfig.ApiServer = url;

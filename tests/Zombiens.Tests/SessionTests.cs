@@ -5,6 +5,7 @@ using ClientSDK.Renrevel;
 using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
+using Microsoft.AspNetCore.Builder;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -12,6 +13,8 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class SessionTests : EngineTest
 {
+    private static readonly WebApplication App = Server.Program.Start("http://127.0.0.1:0");
+
     private static HeroBase PlayerHero
     {
         get { return HeroManager.Instance.GetPlayerHero(); }
@@ -119,5 +122,38 @@ public class SessionTests : EngineTest
 
         Assert.True(Run(() => equipper.Weapon.Spec == dispenser.Spec, 5f));
         Assert.Equal(0, Player.LocalPlayer.Cash);
+    }
+
+    [Fact]
+    public void ThePlayersDeathReportsTheScoreShowsTheGameOverAndGoesBackToTheMenu()
+    {
+        LaunchTests.Launch(App.Urls.First() + "/");
+        var created = BaseJalvoZa<ServerMessage, Account>.Instance.CreateAccount();
+        Assert.True(EngineLoop.RunUntil(() => created.Done, 10f, true));
+        GameController.SetGameMode(GameController.GameMode.SURVIVAL);
+        Application.LoadLevel(Scenes.studio.ToString());
+        EngineLoop.Frames(2);
+
+        Player.LocalPlayer.RewardScore(40);
+        PlayerHero.Stats.KillImmediate();
+
+        Assert.True(Run(() => DialogManager.Instance.CurrentView is GameOverDialog, 5f));
+        EngineLoop.Frames(2);
+        var gameOver = (GameOverDialog) DialogManager.Instance.CurrentView;
+        Assert.StartsWith("Score: 40", gameOver.Score.Text);
+        Assert.StartsWith("Waves: 0", gameOver.Waves.Text);
+        IAsyncOp scores = null;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            if (scores != null && scores.Done && AppController.AppClient.Leaderboards.ContainsKey("survival"))
+            {
+                return AppController.AppClient.Leaderboards["survival"].Single().Score == 40;
+            }
+            scores = scores == null || scores.Done ? AppController.AppClient.GetScores("survival", LeaderboardFilter.global) : scores;
+            return false;
+        }, 10f, true));
+
+        ScreenCommands.Press(new[] { "Continue" });
+        Assert.True(Run(() => Application.loadedLevelName == Scenes.MainMenu.ToString(), 5f));
     }
 }
