@@ -1,7 +1,7 @@
 // The Player's commands for what is on screen: `press <button name>` touches an EZGUI button as a finger
 // would (its input delegates get PRESS then TAP, and the tap calls the method wired to it), and `screen`
-// prints the dialog shown, the texts of every active SpriteText grouped by their top object, and the
-// buttons that can be pressed.
+// prints the dialog shown, the texts of every active SpriteText grouped by their top object, the
+// buttons that can be pressed, and in a session its world (WorldScreen).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +35,8 @@ public static class ScreenCommands
         var manager = UnityEngine.Object.FindObjectOfType<DialogManager>();
         var view = manager == null ? null : manager.CurrentView;
         Console.WriteLine("dialog: " + (view == null ? "none" : view.GetType().Name + " (" + PathOf(view.transform) + ")"));
-        foreach (var group in UnityEngine.Object.FindObjectsOfType<SpriteText>().GroupBy(t => t.transform.root))
+        // A label scaled to nothing (a closed menu) is not seen.
+        foreach (var group in UnityEngine.Object.FindObjectsOfType<SpriteText>().Where(t => t.transform.lossyScale.x != 0f).GroupBy(t => t.transform.root))
         {
             Console.WriteLine("[" + group.Key.name + "]");
             foreach (var label in group)
@@ -45,12 +46,13 @@ public static class ScreenCommands
                 Console.WriteLine("  " + path + ": " + Plain(label.Text).Replace("\n", "\n    "));
             }
         }
-        var buttons = UnityEngine.Object.FindObjectsOfType<AutoSpriteControlBase>().Select(b =>
+        var buttons = UnityEngine.Object.FindObjectsOfType<AutoSpriteControlBase>().Where(b => b.transform.lossyScale.x != 0f).Select(b =>
         {
             var toggle = b as UIStateToggleBtn;
             return b.name + (toggle != null ? "=" + toggle.StateName : "") + (b.controlIsEnabled ? "" : " (off)");
         });
         Console.WriteLine("buttons: " + string.Join(", ", buttons));
+        WorldScreen.Print();
     }
 
     private static string PathOf(Transform transform)

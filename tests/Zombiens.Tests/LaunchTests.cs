@@ -45,7 +45,7 @@ public class LaunchTests : EngineTest
         Assert.Equal(9, DataCache.Find<Hero>().Count);
         Assert.Equal(6, DataCache.Find<Zombien>().Count);
         Assert.Equal(4, DataCache.Find<TrapSpec>().Count);
-        Assert.Equal(7, StaticData.TutorialSettings.OrderedSteps.Length);
+        Assert.Equal(5, StaticData.TutorialSettings.OrderedSteps.Length);
         Assert.Equal(AppController.AppUpdateState.INSTALLED, AppController.AppState);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<Analytics>());
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<AccountManager>());

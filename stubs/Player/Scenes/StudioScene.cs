@@ -1,9 +1,10 @@
 // Builds the studio scene, where a session is played: GameController (with RoomManager), its player
 // prefab and starting point; WaveManager with its inspector values and teleport points; HeroManager;
-// InputHandler (the gestures' target) with the game camera rig and the HUD camera; the HUD with the
-// crafting menu; and the level: a floor, a starting area with three weapon dispensers and the
-// zombiens' ways in, and five rooms around it, each behind its own door, with a hero spawn point,
-// teleport points, enemy spawn points and loot. Art is left out.
+// InputHandler (the gestures' target) with the game camera rig and the HUD camera; the HUD; the crafting
+// menu, the placement of crafted items and the tutorial rig (StudioInput); and the level: a floor, a
+// starting area with three weapon dispensers and the zombiens' ways in, and five rooms around it, each
+// behind its own door, with a hero spawn point, teleport points, enemy spawn points and loot. Art is
+// left out.
 using UnityEngine;
 
 public static class StudioScene
@@ -95,8 +96,7 @@ public static class StudioScene
         };
         hud.Wave = Text(hud.gameObject, "Wave");
         hud.NewEnemy = Text(hud.gameObject, "New Enemy");
-        var craftingMenu = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Crafting Menu"));
-        craftingMenu.transform.parent = hud.transform;
+        StudioInput.Build(cameraController, hudCamera, input, hud);
     }
 
     /// <summary>Room i lies 30 units out from the start, behind its door 14 units out, which faces the room.</summary>
