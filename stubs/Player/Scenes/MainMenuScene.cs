@@ -1,7 +1,7 @@
 // Builds the MainMenu scene as the scene held it: LoginController with the objects its fields name (the
-// logged-in menu and its buttons wired to LoginController's methods, the loading note, the Facebook
-// button, the character head, the alias and its edit mark, the daily challenge board, the backdrop and
-// the screen anchors), and the scene's UIManager that dialogs put their camera in.
+// logged-in menu and its buttons wired to LoginController's methods, with ButtonHandler's press feel, the
+// loading note, the Facebook button, the character head, the alias and its edit mark, the daily challenge
+// board, the backdrop and the screen anchors), and the scene's UIManager that dialogs put their camera in.
 using UnityEngine;
 
 public static class MainMenuScene
@@ -20,7 +20,9 @@ public static class MainMenuScene
         login.LoggedInUI = Child(login.gameObject, "LoggedInUI");
         foreach (var method in new[] { "Play", "PlayDaily", "Settings", "SurvivalLeaderboards", "DailyLeaderboards", "Achievements", "Stats", "Enemies" })
         {
-            Button<UIButton>(login.LoggedInUI, method, login, method);
+            var button = Button<UIButton>(login.LoggedInUI, method, login, method);
+            button.gameObject.AddComponent<BoxCollider>();
+            button.gameObject.AddComponent<ButtonHandler>();
         }
         login.FacebookButton = Button<UIButton>(login.LoggedInUI, "FacebookButton", login, "Connect").gameObject;
 
