@@ -1,6 +1,7 @@
 // The part of the `screen` print that shows the game world of a session, which has no texts of its own:
 // the game camera, whether time is stopped and the screen dimmed for a tutorial step, the heroes (the
-// selected one marked), the zombiens, the crafted items in the level and the resources the player holds.
+// selected one marked), the zombiens (the one a hero was sent after marked), the crafted items in the
+// level and the resources the player holds.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -23,7 +24,7 @@ public static class WorldScreen
         Console.WriteLine("heroes: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<HeroBase>().Select(h =>
             h.HeroType + (h == input.SelectedHero || input.AllSelected ? " (selected)" : "") + " " + Flat(h.transform.position) + " " + Health(h.Stats.Health, h.Stats.StartingHealth))));
         Console.WriteLine("zombiens: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<ZombienBase>().Select(z =>
-            z.ZombienType + " " + Flat(z.transform.position) + " " + Health(z.Stats.Health, z.Stats.StartingHealth))));
+            z.ZombienType + (z.SelectionRing.RingType == SelectionRing.Type.ENEMY_SELECTED ? " (targeted)" : "") + " " + Flat(z.transform.position) + " " + Health(z.Stats.Health, z.Stats.StartingHealth))));
         Console.WriteLine("crafted: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Craftable>().Where(c => c.Placed).Select(c =>
             c.CraftingSpec.Name + " " + Flat(c.transform.position) + (c is Defense ? " " + Health(c.Health, c.Spec.Health)
                 + " models " + ((Defense)c).Models.Count(m => m && m.activeSelf) : ""))));

@@ -20,7 +20,7 @@ public class SessionTests : EngineTest
         get { return HeroManager.Instance.GetPlayerHero(); }
     }
 
-    private static void StartSession(GameController.GameMode mode = GameController.GameMode.SURVIVAL)
+    internal static void StartSession(GameController.GameMode mode = GameController.GameMode.SURVIVAL)
     {
         Crypto.Init("test key");
         var account = new Account { PrivateData = new PrivatePlayerState(), PublicData = new PublicPlayerState() };
