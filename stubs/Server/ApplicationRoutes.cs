@@ -404,8 +404,9 @@ namespace Server
                 throw new ApiError(400, "missing field 'name'");
             if (string.IsNullOrEmpty(filter))
                 throw new ApiError(400, "missing field 'filter'");
+            // A board no score has been reported to yet (such as a new day's challenge) is empty.
             if (!_leaderboards.TryGetValue(name, out var board))
-                throw new ApiError(404, "no leaderboard '" + name + "'");
+                _leaderboards[name] = board = new Leaderboard();
 
             // LeaderboardFilter has one value: "global", every player's scores.
             if (filter != "global")

@@ -109,7 +109,7 @@ public class ServerTests : EngineTest
         Await(_appClient.ReportScores(scores, friend.AuthToken, null, null));
         var ranked = Await(_appClient.GetScores(player.AuthToken, board, LeaderboardFilter.global, null, null)).Response.Leaderboards.Single();
         Assert.Equal(new[] { 50, 40 }, ranked.Scores.Select(score => score.Score));
-        Assert.Equal(HttpStatusCode.NotFound, Status(_appClient.GetScores(player.AuthToken, "no-such-board", LeaderboardFilter.global, null, null)));
+        Assert.Empty(Await(_appClient.GetScores(player.AuthToken, "unscored-board", LeaderboardFilter.global, null, null)).Response.Leaderboards.Single().Scores);
 
         var message = new GameAppClient.Requests.CreateMessageRequest(new[] { friend.Id }, "communication:csr", "hello", null, false);
         Assert.Equal(1, Await(_appClient.CreateMessage(message, player.AuthToken, null, null)).Response.MessageCount);
