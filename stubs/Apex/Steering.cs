@@ -1,11 +1,14 @@
-// Stands in for Apex Path's steering: a unit moves straight to the point it is sent to, at the speed its
-// HumanoidSpeedComponent gives (the walking speed times every speed modifier), turning to face its way.
+// Stands in for Apex Path's steering: a unit moves to the point it is sent to, at the speed its
+// HumanoidSpeedComponent gives (the walking speed times every speed modifier), turning to face its way:
+// straight, unless the straight way crosses a grid cell that a placed item made costly (a defense), when
+// it follows the grid's cheapest path.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace Apex.Steering
 {
     using Apex.Steering.Components;
+    using Apex.WorldGeometry;
 
     [RequireComponent(typeof(HumanoidSpeedComponent))]
     public class SteerableUnitComponent : MonoBehaviour
@@ -53,9 +56,28 @@ namespace Apex.Steering
                 Stop();
                 return;
             }
+            if (CrossesCostlyCell(way))
+            {
+                way = GridManager.instance.GetGrid(transform.position).FindPath(transform.position, m_destination.Value)[0] - transform.position;
+                way.y = 0f;
+            }
             currentSpeed = m_speed.preferredSpeed;
             transform.rotation = Quaternion.LookRotation(way);
             transform.position += way.normalized * Mathf.Min(currentSpeed * Time.fixedDeltaTime, way.magnitude);
+        }
+
+        /// <summary>Whether the way ahead passes over a cell with a cost.</summary>
+        private bool CrossesCostlyCell(Vector3 way)
+        {
+            var grid = GridManager.instance.GetGrid(transform.position);
+            for (float step = grid.cellSize / 2f; step < way.magnitude; step += grid.cellSize / 2f)
+            {
+                if (grid.CostAt(transform.position + way.normalized * step) > 0)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

@@ -4,7 +4,7 @@
 // game's two-finger drag), `pinch <delta>` (two fingers about the screen's centre, apart by delta
 // pixels more, or less when negative) and `hold x y <seconds>` (or `hold <object name> <seconds>`).
 // Screen points are pixels from the bottom left. A gesture that lasts holds back the next commands
-// until its fingers lift.
+// until its fingers lift, a tap until the next frame.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -14,7 +14,11 @@ public static class GestureCommands
     public static void Tap(string[] words)
     {
         var point = Point(words);
-        Report("tap", point, FingerGestures.Tap(point));
+        if (Report("tap", point, FingerGestures.Tap(point)))
+        {
+            // A finger taps at most once a frame.
+            Commands.WaitFrames = 1;
+        }
     }
 
     public static void Drag(string[] words)

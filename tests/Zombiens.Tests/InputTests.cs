@@ -132,6 +132,30 @@ public class InputTests : EngineTest
     }
 
     [Fact]
+    public void APlacedBarricadeTurnsAZombienAsideAndSwapsItsModelsAsItWeakens()
+    {
+        StartSession();
+        var barricade = (Defense)Item.Instantiate(DataCache.Find<CraftingSpec>("barricade"), null, Vector3.zero);
+        ItemPlacementManager.Instance.InitiatePlacement(barricade);
+        Tap(new Vector3(0f, 0f, 26f));
+        var bounds = barricade.collider.bounds;
+        var zombien = Grunt(new Vector3(0f, 0f, 30f));
+        bool entered = false;
+        EngineLoop.RunUntil(() =>
+        {
+            var at = zombien ? zombien.transform.position : bounds.center + Vector3.right * 99f;
+            entered |= at.x > bounds.min.x && at.x < bounds.max.x && at.z > bounds.min.z && at.z < bounds.max.z;
+            return !zombien || zombien.transform.position.z < bounds.min.z - 1f;
+        }, 10f);
+        Assert.False(entered);
+        Assert.True(zombien && zombien.transform.position.z < bounds.min.z);
+
+        int models = barricade.Models.Count(m => m.activeSelf);
+        barricade.Damage(barricade.Spec.Health * 0.8f);
+        Assert.True(barricade.Models.Count(m => m.activeSelf) < models);
+    }
+
+    [Fact]
     public void TheTutorialShowsItsStepsInOrderWithThePlayPausedAndSavesThemSeen()
     {
         StartSession(GameController.GameMode.TUTORIAL);
