@@ -1,6 +1,6 @@
 // Stands in for Apex Path's world geometry: the grid of cells whose cost placed items raise, and the
 // DynamicObstacle marker that an opened door removes. Cells are made as they are first covered. A path
-// over the grid (FindPath) goes the cheapest way, each cell entered costing its size (more on a diagonal)
+// over the grid (NextWaypoint) goes the cheapest way, each cell entered costing its size (more on a diagonal)
 // plus its cost, so units go round a costly cell when that is cheaper than crossing it.
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,12 +21,12 @@ namespace Apex.WorldGeometry
         /// <summary>The cells that the bounds overlap on the ground plane.</summary>
         public IEnumerable<Cell> GetCoveredCells(Bounds bounds)
         {
-            int minX = Mathf.FloorToInt(bounds.min.x / cellSize), maxX = Mathf.FloorToInt(bounds.max.x / cellSize);
-            int minZ = Mathf.FloorToInt(bounds.min.z / cellSize), maxZ = Mathf.FloorToInt(bounds.max.z / cellSize);
+            var min = CellOf(bounds.min);
+            var max = CellOf(bounds.max);
             var cells = new List<Cell>();
-            for (int x = minX; x <= maxX; x++)
+            for (int x = min.Item1; x <= max.Item1; x++)
             {
-                for (int z = minZ; z <= maxZ; z++)
+                for (int z = min.Item2; z <= max.Item2; z++)
                 {
                     Cell cell;
                     if (!m_cells.TryGetValue((x, z), out cell))
@@ -43,20 +43,26 @@ namespace Apex.WorldGeometry
         /// <summary>The cost of the cell that holds the position (0 where no item has covered it).</summary>
         public int CostAt(Vector3 position)
         {
-            return CostAt(Mathf.FloorToInt(position.x / cellSize), Mathf.FloorToInt(position.z / cellSize));
+            return CostAt(CellOf(position));
         }
 
-        private int CostAt(int x, int z)
+        private int CostAt((int, int) at)
         {
             Cell cell;
-            return m_cells.TryGetValue((x, z), out cell) ? cell.cost : 0;
+            return m_cells.TryGetValue(at, out cell) ? cell.cost : 0;
         }
 
-        /// <summary>The centres of the cells of the cheapest way from one point to another, the last being the destination; searched within a margin of the two.</summary>
-        public List<Vector3> FindPath(Vector3 from, Vector3 to)
+        /// <summary>The (x, z) index of the cell that holds the position.</summary>
+        private (int, int) CellOf(Vector3 position)
         {
-            var start = (Mathf.FloorToInt(from.x / cellSize), Mathf.FloorToInt(from.z / cellSize));
-            var goal = (Mathf.FloorToInt(to.x / cellSize), Mathf.FloorToInt(to.z / cellSize));
+            return (Mathf.FloorToInt(position.x / cellSize), Mathf.FloorToInt(position.z / cellSize));
+        }
+
+        /// <summary>The first point of the cheapest way from one point to another: the centre of the next cell, or the destination when no cell lies between; searched within a margin of the two.</summary>
+        public Vector3 NextWaypoint(Vector3 from, Vector3 to)
+        {
+            var start = CellOf(from);
+            var goal = CellOf(to);
             const int margin = 8;
             int minX = Mathf.Min(start.Item1, goal.Item1) - margin, maxX = Mathf.Max(start.Item1, goal.Item1) + margin;
             int minZ = Mathf.Min(start.Item2, goal.Item2) - margin, maxZ = Mathf.Max(start.Item2, goal.Item2) + margin;
@@ -80,7 +86,7 @@ namespace Apex.WorldGeometry
                         {
                             continue;
                         }
-                        float cost = spent[at] + cellSize * (dx != 0 && dz != 0 ? 1.4142f : 1f) + CostAt(next.Item1, next.Item2);
+                        float cost = spent[at] + cellSize * (dx != 0 && dz != 0 ? 1.4142f : 1f) + CostAt(next);
                         float known;
                         if (!spent.TryGetValue(next, out known) || cost < known)
                         {
@@ -91,13 +97,16 @@ namespace Apex.WorldGeometry
                     }
                 }
             }
-            var path = new List<Vector3> { to };
-            for (var cell = goal; came.ContainsKey(cell) && came[cell] != start; )
+            if (!came.ContainsKey(goal) || came[goal] == start)
             {
-                cell = came[cell];
-                path.Insert(0, new Vector3((cell.Item1 + 0.5f) * cellSize, to.y, (cell.Item2 + 0.5f) * cellSize));
+                return to;
             }
-            return path;
+            var first = goal;
+            while (came[first] != start)
+            {
+                first = came[first];
+            }
+            return new Vector3((first.Item1 + 0.5f) * cellSize, to.y, (first.Item2 + 0.5f) * cellSize);
         }
     }
 

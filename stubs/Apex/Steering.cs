@@ -56,9 +56,10 @@ namespace Apex.Steering
                 Stop();
                 return;
             }
-            if (CrossesCostlyCell(way))
+            var grid = GridManager.instance.GetGrid(transform.position);
+            if (CrossesCostlyCell(grid, way))
             {
-                way = GridManager.instance.GetGrid(transform.position).FindPath(transform.position, m_destination.Value)[0] - transform.position;
+                way = grid.NextWaypoint(transform.position, m_destination.Value) - transform.position;
                 way.y = 0f;
             }
             currentSpeed = m_speed.preferredSpeed;
@@ -67,9 +68,8 @@ namespace Apex.Steering
         }
 
         /// <summary>Whether the way ahead passes over a cell with a cost.</summary>
-        private bool CrossesCostlyCell(Vector3 way)
+        private bool CrossesCostlyCell(Grid grid, Vector3 way)
         {
-            var grid = GridManager.instance.GetGrid(transform.position);
             for (float step = grid.cellSize / 2f; step < way.magnitude; step += grid.cellSize / 2f)
             {
                 if (grid.CostAt(transform.position + way.normalized * step) > 0)
