@@ -92,6 +92,35 @@ public class SessionTests : EngineTest
     }
 
     [Fact]
+    public void QuavivosHeroesKillItsGruntAndTheWaveCountsTheKill()
+    {
+        Account.Reset();
+        SceneBuilders.Register();
+        Application.LoadLevel(QuavivoScene.Name);
+        EngineLoop.Frames(2);
+        var grunt = Object.FindObjectOfType<ZombienBase>();
+
+        Assert.True(Run(() => !grunt, 30f));
+
+        Assert.Equal(DataCache.Find<Zombien>("grunt").Cash, Player.LocalPlayer.Cash);
+        Assert.Equal(0, WaveManager.Instance.EnemiesRemaining);
+    }
+
+    [Fact]
+    public void ThePauseButtonHoldsTheGameAndItsQuitGoesBackToTheMenu()
+    {
+        StartSession();
+
+        ScreenCommands.Press(new[] { "Pause" });
+        Assert.True(Run(() => DialogManager.Instance.CurrentView is PauseDialog, 5f));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(HUD.Instance.SelectedHero.Score.gameObject.activeInHierarchy);
+
+        ScreenCommands.Press(new[] { "Quit" });
+        Assert.True(Run(() => Application.loadedLevelName == Scenes.MainMenu.ToString(), 5f));
+    }
+
+    [Fact]
     public void APaidDoorOpensItsRoomAndAHeroJoins()
     {
         StartSession();

@@ -1,6 +1,9 @@
 // Builds the game's own test scene for Quavivo (none of the game's scenes is it): a floor, the camera rig,
 // HeroManager, WaveManager and InputHandler, and Quavivo, which loads the data, spawns the player with
-// Ashley following and a Grunt; `key A` makes the selected hero attack.
+// Ashley following and a Grunt; `key A` makes the selected hero attack. A kill is handled as in a session,
+// so the scene also holds what that uses: the session's player object (as the studio scene has it), the
+// account (the stored one, read with the Local environment's key as AppController would, else a new one
+// kept in memory only), the JalvoZa that hears of achievement progress, and the HUD.
 using UnityEngine;
 
 public static class QuavivoScene
@@ -27,6 +30,17 @@ public static class QuavivoScene
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(200f, 1f, 200f);
 
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/Player"));
+        BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.Local;
+        ClientSDK.Utils.Crypto.Init(BuildConfig.ActiveConfig.EncryptionKey);
+        for (var load = Account.Load(); load.MoveNext();) { }
+        if (Account.Instance == null)
+        {
+            Account.Init(new Account());
+            PlayerPrefs.DeleteKey(Account.ACCOUNT_KEY);
+            PlayerPrefs.Save();
+        }
+
         new GameObject("HeroManager").AddComponent<HeroManager>();
         var waves = new GameObject("WaveManager").AddComponent<WaveManager>();
         waves.DifficultyRatingCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 8f));
@@ -34,6 +48,9 @@ public static class QuavivoScene
         var input = new GameObject("InputHandler").AddComponent<InputHandler>();
         input.GameCamera = cameraController;
         input.HudCamera = hudCamera;
+
+        new GameObject("JalvoZa").AddComponent<JalvoZa>();
+        StudioScene.Hud(hudCamera);
 
         new GameObject("Quavivo").AddComponent<Quavivo>();
     }

@@ -1,10 +1,10 @@
 // Builds the studio scene, where a session is played: GameController (with RoomManager), its player
 // prefab and starting point; WaveManager with its inspector values and teleport points; HeroManager;
-// InputHandler (the gestures' target) with the game camera rig and the HUD camera; the HUD; the crafting
-// menu, the placement of crafted items and the tutorial rig (StudioInput); and the level: a floor, a
-// starting area with three weapon dispensers and the zombiens' ways in, and five rooms around it, each
-// behind its own door, with a hero spawn point, teleport points, enemy spawn points and loot. Art is
-// left out.
+// InputHandler (the gestures' target) with the game camera rig and the HUD camera; the HUD with its pause
+// button; the crafting menu, the placement of crafted items and the tutorial rig (StudioInput); and the
+// level: a floor, a starting area with three weapon dispensers and the zombiens' ways in, and five rooms
+// around it, each behind its own door, with a hero spawn point, teleport points, enemy spawn points and
+// loot. Art is left out.
 using UnityEngine;
 
 public static class StudioScene
@@ -81,6 +81,20 @@ public static class StudioScene
         inputHandler.HudCamera = hudCamera;
         input.AddComponent<GestureRecognizer>();
 
+        var hud = Hud(hudCamera);
+        // The pause button in the top right corner, wired to GameController.Pause.
+        var pause = Child(hud.gameObject, "Pause", hudCamera.ScreenToWorldPoint(new Vector3(Screen.width - 40f, Screen.height - 40f, 1f))).AddComponent<UIButton>();
+        pause.gameObject.layer = LayerMask.NameToLayer(Constants.Layers.UI);
+        pause.scriptWithMethodToInvoke = gameController;
+        pause.methodToInvoke = "Pause";
+        pause.gameObject.AddComponent<BoxCollider>();
+        pause.gameObject.AddComponent<ButtonHandler>();
+        StudioInput.Build(cameraController, hudCamera, input, hud);
+    }
+
+    /// <summary>The HUD: the selected hero's panel with the score and cash, the wave and the new enemy notice.</summary>
+    public static HUD Hud(Camera hudCamera)
+    {
         var hud = new GameObject("HUD").AddComponent<HUD>();
         hud.UICamera = hudCamera;
         var panel = Child(hud.gameObject, "Selected Hero", Vector3.zero);
@@ -96,7 +110,7 @@ public static class StudioScene
         };
         hud.Wave = Text(hud.gameObject, "Wave");
         hud.NewEnemy = Text(hud.gameObject, "New Enemy");
-        StudioInput.Build(cameraController, hudCamera, input, hud);
+        return hud;
     }
 
     /// <summary>Room i lies 30 units out from the start, behind its door 14 units out, which faces the room.</summary>
