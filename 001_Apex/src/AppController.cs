@@ -294,17 +294,18 @@ public class AppController : BaseScript
     }
 
     private void TrackNotifications() {
+        foreach (string sent in LocalNotificationRegistry.GetSentNotifications()) {
+            Analytics.Track(sent);
+        }
     }
 
     private void ScheduleNotifications() {
         if (Account.Instance != null) {
-            // CreatedAt is set with UtcNow but compared with local Now, so the timezone offset
-            // shifts these 7 and 14 day thresholds.
-            if ((DateTime.Now - Account.Instance.CreatedAt).TotalDays >= 7d) {
+            if ((DateTime.UtcNow - Account.Instance.CreatedAt).TotalDays >= 7d) {
                 LocalNotificationRegistry.ScheduleRecaptures();
                 LocalNotificationRegistry.ScheduleDaily();
             }
-            if ((DateTime.Now - Account.Instance.CreatedAt).TotalDays >= 14d) {
+            if ((DateTime.UtcNow - Account.Instance.CreatedAt).TotalDays >= 14d) {
                 LocalNotificationRegistry.ScheduleBiWeekly();
             }
         }

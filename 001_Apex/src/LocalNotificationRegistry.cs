@@ -44,8 +44,18 @@ public class LocalNotificationRegistry
         NONE
     }
 
+    /// <summary>
+    /// A reminder on each of a new player's first seven days, one to seven days from now.
+    /// </summary>
     public static void ScheduleNewUserDailies()
     {
+        AddNotification(NotificationType.D1, TITLE, "Your party made it through the night. Come back and hold the line!", DateTime.UtcNow.AddDays(1), true);
+        AddNotification(NotificationType.D2, TITLE, "The zombiens are gathering. Your heroes are waiting for you.", DateTime.UtcNow.AddDays(2), true);
+        AddNotification(NotificationType.D3, TITLE, "Craft a trap or two and see how long you can survive.", DateTime.UtcNow.AddDays(3), true);
+        AddNotification(NotificationType.D4, TITLE, "New heroes are hiding behind locked doors. Go and find them!", DateTime.UtcNow.AddDays(4), true);
+        AddNotification(NotificationType.D5, TITLE, "Can you beat today's daily challenge?", DateTime.UtcNow.AddDays(5), true);
+        AddNotification(NotificationType.D6, TITLE, "The dead are still walking. Your party needs a leader!", DateTime.UtcNow.AddDays(6), true);
+        AddNotification(NotificationType.D7, TITLE, "A week of survival! Come back and beat your best score.", DateTime.UtcNow.AddDays(7), true);
     }
 
     /// <summary>

@@ -209,6 +209,7 @@ public class ProductPurchaser : BaseScript
 
         if (ValidatePurchasesWithRenrevel)
         {
+            StartCoroutine(RedeemProduct(AppController.AppStore.ToString(), receiptString, router));
         }
         else
         {

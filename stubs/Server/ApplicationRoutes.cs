@@ -238,12 +238,16 @@ namespace Server
 
             if (action == "add")
             {
+                // All are checked before any is linked, so a refused request leaves the account as it was.
                 foreach (var provider in Providers(body))
                 {
                     var owner = AccountWithProvider(provider);
                     if (owner != null && owner != account)
                         throw new ApiError(409, Text(provider["Provider"]) + " " + Text(provider["Uid"]) + " belongs to another account");
-                    if (owner == null)
+                }
+                foreach (var provider in providers)
+                {
+                    if (AccountWithProvider(provider) == null)
                         held.Add(provider.DeepClone());
                 }
             }
@@ -280,20 +284,29 @@ namespace Server
             var networks = Require<JsonObject>(body, "Networks");
             var background = Flag(body["Background"]);
 
+            // All are checked before any is stored, so a refused request leaves the friends as they were.
+            foreach (var network in networks)
+            {
+                if (network.Value is not JsonArray friends)
+                    throw new ApiError(400, "the friends of " + network.Key + " must be a list");
+                foreach (var friend in friends)
+                {
+                    if (friend is not JsonObject entry)
+                        throw new ApiError(400, "a friend must be an object");
+                    RequireText(entry, "Uid");
+                }
+            }
+
             if (!_friends.TryGetValue(Id(account), out var stored))
                 _friends[Id(account)] = stored = new Dictionary<string, List<JsonObject>>();
 
             foreach (var network in networks)
             {
-                if (network.Value is not JsonArray friends)
-                    throw new ApiError(400, "the friends of " + network.Key + " must be a list");
                 if (!background || !stored.ContainsKey(network.Key))
                     stored[network.Key] = new List<JsonObject>();
-                foreach (var friend in friends)
+                foreach (var entry in network.Value.AsArray().Select(friend => friend.AsObject()))
                 {
-                    if (friend is not JsonObject entry)
-                        throw new ApiError(400, "a friend must be an object");
-                    var uid = RequireText(entry, "Uid");
+                    var uid = Text(entry["Uid"]);
                     stored[network.Key].RemoveAll(known => Text(known["Uid"]) == uid);
                     stored[network.Key].Add(entry.DeepClone().AsObject());
                 }

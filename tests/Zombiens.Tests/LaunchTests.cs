@@ -55,6 +55,26 @@ public class LaunchTests : EngineTest
     }
 
     [Fact]
+    public void ANewPlayerGetsAReminderADayForAWeekAndOneSentIsTrackedOnResume()
+    {
+        var backend = App.Services.GetRequiredService<Server.Backend>();
+        Account.Reset();
+        LocalNotificationService.Scheduled.Clear();
+        Launch(Url);
+        Assert.True(EngineLoop.RunUntil(() => LocalNotificationService.Scheduled.Count == 7, 10f, true));
+        Assert.Equal(Enumerable.Range(1, 7), LocalNotificationService.Scheduled.Select(n => n.Id));
+        Assert.InRange(LocalNotificationService.Scheduled.Last().FireTime, DateTime.UtcNow.AddDays(7).AddMinutes(-1), DateTime.UtcNow.AddDays(7));
+
+        // The first day's reminder has been sent while the game was away.
+        LocalNotificationRegistry.AddNotification(LocalNotificationRegistry.NotificationType.D1, "Zombiens", "Day one", DateTime.UtcNow.AddMinutes(-1), true);
+        EngineLoop.Pause(true);
+        EngineLoop.Pause(false);
+
+        Assert.True(EngineLoop.RunUntil(() => backend.MetricsEvents.Any(e => e.Key == "18_D1" && (string)e.Value["tracking_id"] == PlayerPrefs.GetString("Analytics.TrackingId")), 15f, true));
+        Assert.DoesNotContain("D1", LocalNotificationRegistry.GetSentNotifications());
+    }
+
+    [Fact]
     public void WithTheServerDownTheGameStartsOnItsOwnData()
     {
         Launch("http://127.0.0.1:1/");

@@ -81,7 +81,9 @@ public class ServerTests : EngineTest
             Providers = new List<ProviderEntry<FriendData>> { new ProviderEntry<FriendData> { Provider = ProviderType.FACEBOOK, Uid = Guid.NewGuid().ToString() } }
         };
         Assert.True(Await(_appClient.UpdateProviders(facebook, account.Id, account.AuthToken, null, null)).Response.Account.HasProvider(ProviderType.FACEBOOK));
+        facebook.Providers.Insert(0, new ProviderEntry<FriendData> { Provider = ProviderType.STEAM_64, Uid = Guid.NewGuid().ToString() });
         Assert.Equal(HttpStatusCode.Conflict, Status(_appClient.UpdateProviders(facebook, other.Id, other.AuthToken, null, null)));
+        Assert.Single(Await(_appClient.GetMe(other.AuthToken, null, null)).Response.Account.Providers);
         facebook.Action = null;
         Assert.Equal(HttpStatusCode.BadRequest, Status(_appClient.UpdateProviders(facebook, account.Id, account.AuthToken, null, null)));
         Assert.Equal(HttpStatusCode.NotFound, Status(_appClient.GetAccount("no-such-account", account.AuthToken, null, null)));
@@ -97,6 +99,9 @@ public class ServerTests : EngineTest
             Networks = new Dictionary<ProviderType, List<FriendEntry>> { { ProviderType.RENREVEL, new List<FriendEntry> { new FriendEntry { Uid = friend.Providers[0].Uid } } } }
         };
         Await(_appClient.UpdateFriends(friends, player.Id, player.AuthToken, null, null));
+        Assert.Equal(friend.Id, Await(_appClient.GetFriends(player.Id, player.AuthToken, null, null)).Response.Accounts.Single().Id);
+        friends.Networks[ProviderType.RENREVEL] = new List<FriendEntry> { new FriendEntry() };
+        Assert.Equal(HttpStatusCode.BadRequest, Status(_appClient.UpdateFriends(friends, player.Id, player.AuthToken, null, null)));
         Assert.Equal(friend.Id, Await(_appClient.GetFriends(player.Id, player.AuthToken, null, null)).Response.Accounts.Single().Id);
 
         var board = Guid.NewGuid().ToString();

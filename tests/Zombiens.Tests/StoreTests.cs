@@ -1,17 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using ClientSDK.Renrevel;
 using ClientSDK.Utils;
+using Microsoft.AspNetCore.Builder;
 using Prime31;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The store and the device around the game, in the Launch scene as the Player builds it (with its
-/// server down: neither needs one) and an account, as after login.
+/// server down: neither needs one, but for a purchase validated with the server) and an account, as after login.
 /// </summary>
 public class StoreTests : EngineTest
 {
+    private static readonly WebApplication App = Server.Program.Start("http://127.0.0.1:0");
+
     private static void LaunchWithAccount(DateTime createdAt)
     {
         BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.Local;
@@ -53,6 +58,33 @@ public class StoreTests : EngineTest
             Assert.Equal(0.99f, Account.Instance.PrivateData.PurchaseLog.PurchaseTotal);
             var saved = Json.GetObjectFromJson<Account>(PlayerPrefs.GetString(Account.ACCOUNT_KEY));
             Assert.True(saved.PrivateData.PurchaseLog.HasPurchasedProduct("parking_lot"));
+        }
+        finally
+        {
+            GoogleIAB.AnswerPaid(false);
+        }
+    }
+
+    [Fact]
+    public void APaidPurchaseValidatedWithTheServerEndsWithTheServersAnswer()
+    {
+        GoogleIAB.AnswerPaid(true);
+        try
+        {
+            LaunchTests.Launch(App.Urls.First() + "/");
+            var created = BaseJalvoZa<ServerMessage, Account>.Instance.CreateAccount();
+            Assert.True(EngineLoop.RunUntil(() => created.Done, 10f, true));
+            var purchaser = UnityEngine.Object.FindObjectOfType<ProductPurchaser>();
+            purchaser.ValidatePurchasesWithRenrevel = true;
+
+            var purchase = ProductPurchaser.Purchase(Product.GetProduct("parking_lot"));
+            purchaser.StartCoroutine(purchase);
+            Assert.True(EngineLoop.RunUntil(() => purchase.Value != null, 10f, true));
+
+            // The server stand-in reaches no store, so it refuses every receipt.
+            Assert.Equal(PurchaseResult.INVALID, purchase.Value.Result);
+            Assert.Equal(HttpStatusCode.BadRequest, purchase.Value.StatusCode);
+            Assert.False(Account.Instance.PrivateData.PurchaseLog.HasPurchased);
         }
         finally
         {

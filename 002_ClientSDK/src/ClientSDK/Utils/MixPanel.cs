@@ -12,9 +12,9 @@ namespace ClientSDK.Utils
     public static class MixPanel
     {
         /// <summary>
-        /// The tracking service's address: the server stand-in on this machine unless set.
+        /// The tracking service's address.
         /// </summary>
-        public static string BaseUrl { get; set; } = "http://localhost:9000/";
+        public static string BaseUrl { get; set; } = "http://api.mixpanel.com/";
 
         public static string Token { get; set; }
         public static bool TestMode { get; set; }
