@@ -22,6 +22,7 @@ public class Quavivo : MonoBehaviour {
         MonoSingleton<WaveManager>.Instance.Init(DataCache.Find<Zombien>().ToArray());
 
         TestSupport();
+        StartCoroutine(SpawnDummiesCo());
 	}
 
     void TestSupport()

@@ -92,18 +92,27 @@ public class SessionTests : EngineTest
     }
 
     [Fact]
-    public void QuavivosHeroesKillItsGruntAndTheWaveCountsTheKill()
+    public void QuavivosHeroesKillItsGruntAndTheWaveCountsTheKillThenShootItsDummiesOneAtATime()
     {
         Account.Reset();
         SceneBuilders.Register();
         Application.LoadLevel(QuavivoScene.Name);
         EngineLoop.Frames(2);
+        // A dropped health pickup's tutorial bubble would hold the game until tapped.
+        Account.Instance.PrivateData.RecordTutorialStep("health");
         var grunt = Object.FindObjectOfType<ZombienBase>();
 
         Assert.True(Run(() => !grunt, 30f));
 
         Assert.Equal(DataCache.Find<Zombien>("grunt").Cash, Player.LocalPlayer.Cash);
         Assert.Equal(0, WaveManager.Instance.EnemiesRemaining);
+
+        Dummy dummy = null, next = null;
+        Assert.True(Run(() => (dummy = Object.FindObjectOfType<Dummy>()) != null, 5f));
+        var spawnPoint = dummy.transform.position;
+        Assert.True(Run(() => !dummy, 10f));
+        Assert.True(Run(() => (next = Object.FindObjectOfType<Dummy>()) != null, 5f));
+        Assert.NotEqual(spawnPoint, next.transform.position);
     }
 
     [Fact]

@@ -3,7 +3,9 @@
 // Ashley following and a Grunt; `key A` makes the selected hero attack. A kill is handled as in a session,
 // so the scene also holds what that uses: the session's player object (as the studio scene has it), the
 // account (the stored one, read with the Local environment's key as AppController would, else a new one
-// kept in memory only), the JalvoZa that hears of achievement progress, and the HUD.
+// stored only when the game saves it, as a seen tutorial step does), the JalvoZa that hears of achievement
+// progress, the HUD, and the tutorial rig and steps that a dropped pickup's bubble uses. Quavivo spawns its
+// training dummies (Prefabs/Dummy) at three points near the player.
 using UnityEngine;
 
 public static class QuavivoScene
@@ -51,7 +53,21 @@ public static class QuavivoScene
 
         new GameObject("JalvoZa").AddComponent<JalvoZa>();
         StudioScene.Hud(hudCamera);
+        StudioInput.BuildTutorialRig(cameraController, hudCamera);
+        // The tutorial's steps, which LoginController loads after a login, once the scene has woken.
+        EngineLoop.Post(() => { StaticData.Init(true); Tutorial.Instance.Init(); });
 
-        new GameObject("Quavivo").AddComponent<Quavivo>();
+        // The training dummies stand one at a time at one of three points within the heroes' reach.
+        var quavivo = new GameObject("Quavivo").AddComponent<Quavivo>();
+        quavivo.DummyPrefab = Resources.Load<GameObject>("Prefabs/Dummy");
+        quavivo.DummySpawnPoints = new[] { Point("Dummy Spawn A", -20f, -5f), Point("Dummy Spawn B", -5f, -5f), Point("Dummy Spawn C", -12.5f, 5f) };
+        quavivo.SpawnDummies = true;
+    }
+
+    private static Transform Point(string name, float x, float z)
+    {
+        var point = new GameObject(name).transform;
+        point.position = new Vector3(x, 0f, z);
+        return point;
     }
 }

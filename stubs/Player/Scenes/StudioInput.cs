@@ -17,6 +17,12 @@ public static class StudioInput
         menu.DragMaximumMarker.position = hudCamera.ScreenToWorldPoint(new Vector3(360f, 0f, 1f));
         menu.FloaterPosition.position = hudCamera.ScreenToWorldPoint(new Vector3(40f, 400f, 1f));
 
+        BuildTutorialRig(gameCamera, hudCamera);
+    }
+
+    /// <summary>The tutorial rig, with the game and HUD cameras its steps are shown through.</summary>
+    public static void BuildTutorialRig(GameCameraController gameCamera, Camera hudCamera)
+    {
         var rig = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Tutorial Rig"))).GetComponent<TutorialRig>();
         rig.PerspectiveCamera.GameCamera = gameCamera;
         rig.OrthoCamera.HudCamera = hudCamera;
