@@ -60,14 +60,12 @@ public static class QuavivoScene
         // The training dummies stand one at a time at one of three points within the heroes' reach.
         var quavivo = new GameObject("Quavivo").AddComponent<Quavivo>();
         quavivo.DummyPrefab = Resources.Load<GameObject>("Prefabs/Dummy");
-        quavivo.DummySpawnPoints = new[] { Point("Dummy Spawn A", -20f, -5f), Point("Dummy Spawn B", -5f, -5f), Point("Dummy Spawn C", -12.5f, 5f) };
+        quavivo.DummySpawnPoints = new[]
+        {
+            StudioScene.Child(quavivo.gameObject, "Dummy Spawn A", new Vector3(-20f, 0f, -5f)).transform,
+            StudioScene.Child(quavivo.gameObject, "Dummy Spawn B", new Vector3(-5f, 0f, -5f)).transform,
+            StudioScene.Child(quavivo.gameObject, "Dummy Spawn C", new Vector3(-12.5f, 0f, 5f)).transform,
+        };
         quavivo.SpawnDummies = true;
-    }
-
-    private static Transform Point(string name, float x, float z)
-    {
-        var point = new GameObject(name).transform;
-        point.position = new Vector3(x, 0f, z);
-        return point;
     }
 }

@@ -167,7 +167,7 @@ public static class StudioScene
         return new Vector3(Mathf.Sin(angle) * distance, 0f, Mathf.Cos(angle) * distance);
     }
 
-    private static GameObject Child(GameObject parent, string name, Vector3 position)
+    public static GameObject Child(GameObject parent, string name, Vector3 position)
     {
         var go = new GameObject(name);
         go.transform.parent = parent.transform;
