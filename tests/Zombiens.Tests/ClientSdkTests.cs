@@ -37,6 +37,24 @@ public class ClientSdkTests : EngineTest
         Assert.Equal(new[] { "intro" }, loaded.PrivateData.Seen);
         Assert.Equal(account.PublicData.Alias, loaded.PublicData.Alias);
         Assert.Equal(12, loaded.PublicData.Stats.GetStat<int>("most_waves"));
+        // Data encrypted under a key of its own reads back under that key.
+        Assert.Equal("intro", Crypto.DESDecrypt(Crypto.DESEncrypt("other key", "intro"), "other key"));
+    }
+
+    private class Note : DataObject
+    {
+        public string Id { get; set; }
+        public string Text;
+    }
+
+    [Fact]
+    public void ACachedObjectAddedAgainIsReplacedByTheNewCopy()
+    {
+        DataCache.Add(new Note { Id = "intro", Text = "old" });
+        DataCache.Add(new[] { new Note { Id = "intro", Text = "refreshed" } });
+
+        Assert.Equal("refreshed", DataCache.Find<Note>("intro").Text);
+        Assert.Equal(1, DataCache.Find<Note>().Count);
     }
 
     [Fact]

@@ -4,7 +4,7 @@ namespace ClientSDK.Renrevel {
   public static class DataCache {
     private class DataCacheEntry<T> : Dictionary<string, T>, DataLookup<T> where T : class, DataObject {
       public void Add(T obj) {
-        Add(obj.Id, obj);
+        this[obj.Id] = obj;
       }
 
       public void Add(List<T> objs) {

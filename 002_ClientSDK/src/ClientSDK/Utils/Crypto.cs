@@ -63,7 +63,17 @@ namespace ClientSDK.Utils
 		{
 			byte[] buffer = Convert.FromBase64String(data);
 			string result = null;
-			ICryptoTransform transform = Crypto._cryptoProvider.CreateDecryptor();
+			DESCryptoServiceProvider descryptoServiceProvider = Crypto._cryptoProvider;
+			if (key != null)
+			{
+				descryptoServiceProvider = new DESCryptoServiceProvider();
+				DeriveBytes deriveBytes = new Rfc2898DeriveBytes(key, Encoding.ASCII.GetBytes(Crypto.SALT));
+				descryptoServiceProvider.Mode = CipherMode.ECB;
+				descryptoServiceProvider.Padding = PaddingMode.PKCS7;
+				descryptoServiceProvider.Key = deriveBytes.GetBytes(descryptoServiceProvider.KeySize / 8);
+				descryptoServiceProvider.IV = deriveBytes.GetBytes(descryptoServiceProvider.BlockSize / 8);
+			}
+			ICryptoTransform transform = descryptoServiceProvider.CreateDecryptor();
 			using (MemoryStream memoryStream = new MemoryStream(buffer))
 			{
 				using (CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Read))

@@ -144,7 +144,14 @@ namespace ClientSDK.Utils
                         if (string.IsNullOrEmpty(www.error))
                         {
                             var responseJson = www.text;
-                            var apiResponse = Json.GetObjectFromJson<TrackResponse>(responseJson);
+                            TrackResponse apiResponse = null;
+                            try
+                            {
+                                apiResponse = Json.GetObjectFromJson<TrackResponse>(responseJson);
+                            }
+                            catch (Exception)
+                            {
+                            }
                             // An HTTP success is not enough: the body must parse and report
                             // Success as true, otherwise the attempt counts as failed.
                             if (apiResponse == null || apiResponse.Success == false)
