@@ -186,7 +186,7 @@ public partial class Analytics : MonoBehaviour
             SuspendSession();
             Flush();
 
-            var eventProps = new Dictionary<string, object>() { {"session_length", SessionLength} };
+            var eventProps = new Dictionary<string, object>() { {"session_length", _sessionLength} };
             var sessionEndEvent = CreateTrackedEvent("session_ended", eventProps, true);
             PlayerPrefs.SetString(SESSION_END_EVENT_KEY, ClientSDK.Utils.Json.GetJsonString(sessionEndEvent, false, true));
             PlayerPrefs.Save();

@@ -33,10 +33,9 @@ public class AndroidObbController : MonoBehaviour {
 
         while ( true )
         {
-            // The number of dots starts at one and grows by one every 0.75 seconds while the
-            // coroutine runs.
+            // The number of dots cycles one, two, three every 0.75 seconds while the coroutine runs.
             Label.Text = "Downloading Content" + new string( '.', dot );
-            dot++;
+            dot = dot % 3 + 1;
 
             yield return new WaitForSeconds(0.75f);
         }

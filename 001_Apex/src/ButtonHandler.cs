@@ -179,7 +179,10 @@ public class ButtonHandler : MonoBehaviour
   {
     ResetRenderers();
     
-    if(_isPulsing) PulseButton();
+    if(_isPulsing) {
+      _isPulsing = false;
+      PulseButton();
+    }
   }
   
   Color ShiftColor(Color c,float mod, bool fixedAlpha = true)

@@ -71,7 +71,7 @@ public class DisableEffects : MonoBehaviour
 		component.iterations			= 4;
 		component.blurSpread			= 0.235f;
 		component.Intensity				= 3.0f;
-		component.compositeShader		= Shader.Find("Hidden/Composite Selective Glow ");
+		component.compositeShader		= Shader.Find("Hidden/Composite Selective Glow");
 		component.renderGlowShader 		= Shader.Find("Hidden/Render Selective Glow");
 		component.blurShader 			= Shader.Find("Hidden/HeathenBlurConeTap");
 		component.fastBlurShader 		= Shader.Find("Hidden/_HeathenFastBlur");
@@ -145,7 +145,8 @@ public class DisableEffects : MonoBehaviour
 	/// <summary>
 	/// Takes an FPS reading about once a second. After more than ConsecutiveFailuresThreshold
 	/// readings in a row below FpsTarget (4 with the default 3), it disables the next feature in
-	/// Features order. Fake makes every reading count as low.
+	/// Features order and saves its key, so later runs start with it off. Fake makes every reading
+	/// count as low.
 	/// </summary>
 	private IEnumerator MonitorFramerate()
 	{
@@ -174,7 +175,9 @@ public class DisableEffects : MonoBehaviour
 					belowTarget++;
 					if (belowTarget > ConsecutiveFailuresThreshold)
 					{
-						DisableFeature(featureQueue.Dequeue());
+						string feature = featureQueue.Dequeue();
+						PlayerPrefs.SetInt("Disable"+feature, 1);
+						DisableFeature(feature);
 						belowTarget = 0;
 						if (featureQueue.Count == 0)
 						{

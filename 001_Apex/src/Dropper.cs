@@ -55,9 +55,9 @@ public class Dropper : MonoBehaviour
         if (random != Vector2.zero)
         {
             floorPos = GetFloorPosition(randomPos);
-            // A floor hit within 0.5 of the raised origin means the origin sat about 5 units above
-            // the floor, so it falls back to the floor beneath.
-            if (Vector3.Distance(floorPos, randomPos) < 0.5f)
+            // Getting the raised origin back (within 0.5) means no floor was hit under the random
+            // point, so it falls back to the floor beneath.
+            if (Vector3.Distance(floorPos, randomPos + new Vector3(0, 5, 0)) < 0.5f)
                 floorPos = GetFloorPosition(_transform.position);
         }
         else

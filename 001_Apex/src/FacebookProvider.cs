@@ -113,10 +113,11 @@ public class FacebookProvider : AuthProviderBase {
                     // Marked done before parsing, so a caller may read Response while friends are
                     // still being added.
                     _isDone = true;
-                    // A response with an error but no "code" entry falls through and is parsed as
-                    // a profile.
-                    if (response.Error != null && ParseErrorCode(Json.GetDictionaryFromJson<string, object>(response.Error, false)))
+                    // Any error ends the call; its "code" entry, if there is one, is kept as
+                    // StatusCode.
+                    if (response.Error != null)
                     {
+                        ParseErrorCode(Json.GetDictionaryFromJson<string, object>(response.Error, false));
                         Logger.LogError("ERROR getting Facebook profile: " + response.Text);
                         return;
                     }
@@ -180,10 +181,10 @@ public class FacebookProvider : AuthProviderBase {
 	}
 
 	public override ProviderCall RefreshSession() {
-		// A session already logged in is reported as done but not successful.
+		// A session already logged in is reported as done and successful.
 		if (FB.IsLoggedIn) {
 			return new ProviderCall {
-				Success = false,
+				Success = true,
 				Done = true
 			};
 		}

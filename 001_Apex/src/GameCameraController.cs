@@ -130,8 +130,8 @@ public class GameCameraController : MonoBehaviour
     {
         Vector2 delta = gesture.DeltaMove*_screenToWorld;
 
-        // track pan momentum from the last phase of the drag
-        if (gesture.Phase == ContinuousGesturePhase.Ended)
+        // track pan momentum from the last phase of the drag, unless a twist or pinch just ran
+        if (gesture.Phase == ContinuousGesturePhase.Ended && !_twistingOrPinching)
         {
             _momentum = _targetPosition - CameraTarget.localPosition;
             _targetPosition = CameraTarget.localPosition;

@@ -28,7 +28,7 @@ public class HealthResource : Resource
     IEnumerator WaitForDrop()
     {
         // Waits for the drop animation to end, since Dropper removes itself on landing.
-        while(Model == null && gameObject.GetComponent<Dropper>() != null)
+        while(Model == null || gameObject.GetComponent<Dropper>() != null)
         {
             yield return null;
         }

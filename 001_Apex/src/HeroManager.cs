@@ -270,6 +270,7 @@ public class HeroManager : MonoSingleton<HeroManager>
         if ( _activeParty.Contains( hero ) )
         {
             _activeParty.Remove( hero );
+            _partyMembers.Remove( hero.HeroType );
         }
 
         // Recorded as dead so this type can never rejoin the party.

@@ -24,7 +24,7 @@ public class ObjMgr : MonoBehaviour {
     /// called again.
     /// </summary>
     private Dictionary<string /*prefab name*/, ObjectPool> _poolRegistry;
-    private Dictionary<string, int> _velocity;
+    private Dictionary<string, int> _velocity = new Dictionary<string, int>();
     private static ObjMgr _instance;
 
     /// <summary>
@@ -52,6 +52,13 @@ public class ObjMgr : MonoBehaviour {
         // make sure these are default
         DynamicObjects.position = Vector3.zero;
         DynamicObjects.rotation = Quaternion.identity;
+    }
+
+    /// <summary>
+    /// DynamicObjects is not kept across level loads, so each new level gets its own.
+    /// </summary>
+    public void OnLevelWasLoaded(int level) {
+        Start();
     }
 
     /// <summary>
@@ -609,8 +616,12 @@ public class ObjectPool : MonoBehaviour {
         // At most about 50 ms of real time for creations in one frame before yielding.
         var slicer = new TimeSlicer(0.05f);
 		while (count > 0) {
-			// ReturnToPool accepts a null from an unknown name and returns false for it.
-			ReturnToPool(InstantiateFromRegistry(name));
+			// ReturnToPool accepts a null from an unknown name and returns false for it; an instance
+			// it refuses (the queue is full) is destroyed.
+			var instance = InstantiateFromRegistry(name);
+			if (!ReturnToPool(instance)) {
+				Destroy(instance);
+			}
 			count--;
 			
 			if (slicer.CheckAndReset()) {
@@ -621,7 +632,10 @@ public class ObjectPool : MonoBehaviour {
 	
 	private void PopulatePool(string name, int count) {			
 		while (count > 0) {
-			ReturnToPool(InstantiateFromRegistry(name));
+			var instance = InstantiateFromRegistry(name);
+			if (!ReturnToPool(instance)) {
+				Destroy(instance);
+			}
 			count--;
 		}
 	}

@@ -123,6 +123,8 @@ public class Pather : BaseScript
             _path.Release(this);
             _path = null;
         }
+        // A search still pending is dropped too; OnPathComplete ignores its answer.
+        IsFindingPath = false;
         _paused = false;
     }
 
@@ -162,10 +164,11 @@ public class Pather : BaseScript
 
     private void OnPathComplete(Path path)
     {
-        // A failed search leaves IsFindingPath true, so later PathTo calls are refused until one
-        // is forced.
-        if (path.error)
+        // A failed search ends the request with no path, so a later PathTo is taken again. An
+        // answer that Forget dropped is ignored.
+        if (path.error || !IsFindingPath)
         {
+            IsFindingPath = false;
             return;
         }
 

@@ -168,6 +168,12 @@ public class Projectile : BaseScript
 
     private void HandleHit(GameObject go)
     {
+        // Once teardown has started, further contacts in the same physics step do nothing.
+        if (!alive)
+        {
+            return;
+        }
+
         // These layers never stop or damage the projectile, so it passes through them.
         if (go.layer == LayerMask.NameToLayer("Input_Targetable") ||
             go.layer == LayerMask.NameToLayer("Collision_Item") ||

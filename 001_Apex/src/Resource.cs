@@ -155,7 +155,7 @@ public class Resource : Item, IInteractable
     private IEnumerator WaitForDrop()
     {
         // wait until the resource has finished dropping to continue
-        while (Model == null && (gameObject.GetComponent<Dropper>() != null))
+        while (Model == null || (gameObject.GetComponent<Dropper>() != null))
         {
             yield return null;
         }

@@ -25,11 +25,12 @@ public class SessionTracker
     public void RecordNewSession()
     {
         // Day of year resets each January, so a session in a new year looks earlier than the last
-        // one; the streak and pending reward are cleared and nothing is recorded.
+        // one; the streak and pending reward are cleared and this day starts the record again.
         if (DateTime.UtcNow.DayOfYear < LastRecordedSession)
         {
             DailyRewardPending = false;
             DailyLoginStreak = 0;
+            _sessions = new List<int>() { DateTime.UtcNow.DayOfYear };
             return;
         }
 

@@ -26,6 +26,7 @@ public class SoundManagerProxy : BaseScript
 		if (trigger == HeroVO.Trigger.Attacking || trigger == HeroVO.Trigger.Damaged)
 		{
 			vo.PlayTrigger(trigger);
+			return;
 		}
 		
 		// Any other hero line is skipped while the last tracked one is still alive, so lines do

@@ -194,11 +194,19 @@ public partial class StaticData : BaseScript
 				string key = DL_PREPEND + id;
 				var storedString = LocalStorage.Instance.LoadString(key);
 				
-				// A download that parses to null falls through to the bundled resource.
+				// A download that parses to null, or fails to decompress or parse, falls through to
+				// the bundled resource.
 				if (!string.IsNullOrEmpty( storedString ))
 				{
-					string unzipped = GZip.Decompress( storedString );
-					returnVal = Json.GetObjectFromJson<T>( unzipped );
+					try
+					{
+						string unzipped = GZip.Decompress( storedString );
+						returnVal = Json.GetObjectFromJson<T>( unzipped );
+					}
+					catch ( Exception e )
+					{
+						Debug.LogException(e);
+					}
 				}
 			}
 

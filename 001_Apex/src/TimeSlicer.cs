@@ -17,7 +17,7 @@ public class TimeSlicer {
 
     public bool CheckAndReset() {
         // Real time is used so the budget is unaffected by timeScale.
-        _currentAllotment -= Time.realtimeSinceStartup - _start;
+        _currentAllotment = _allotment - (Time.realtimeSinceStartup - _start);
         bool reset = _currentAllotment <= 0;
         if (reset) {
             Reset();

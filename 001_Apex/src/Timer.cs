@@ -83,6 +83,12 @@ public class Timer : MonoBehaviour
 		return m_deltaTime < float.Epsilon;
 	}
 	
+	public void Awake()
+	{
+		// The first Update measures from here, not from the start of the run.
+		m_lastSystemTime = Time.realtimeSinceStartup;
+	}
+
 	public void Update()
 	{
 		var syncTime = Time.realtimeSinceStartup;

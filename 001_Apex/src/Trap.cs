@@ -33,7 +33,7 @@ public class Trap : Craftable, IInteractable
     public GameObject explosionEffectPrefab;
 
     /// <summary>
-    /// When set, Awake looks up a child Animator; Finish reads that Animator whenever the trap
+    /// When set, Awake looks up a child Animator; Finish resets that Animator whenever the trap
     /// still has activations left.
     /// </summary>
     public bool hasAnimation;
@@ -231,7 +231,7 @@ public class Trap : Craftable, IInteractable
         {
             DestroyTrap();
         }
-        else
+        else if (hasAnimation)
         {
             // Resetting the bool returns the animator to its idle state while the trap still has
             // activations left.

@@ -32,9 +32,10 @@ public class TutorialRig : MonoSingleton<TutorialRig> {
 
     // Call this for step images that show objects in the game world
     public IEnumerator DisplayStepForWorldItem(TutorialStep step, GameObject worldObj, bool interruptsDialogs = true, float customCameraDistance = -1f, float customCameraOffset = -1f) {
+        // Two entries with the same id would both match Peek and show at once, so a step already
+        // queued or showing waits for that entry to leave the queue first.
+        yield return WaitUntil(() => !_queue.Contains(step.Id));
         _queue.Enqueue(step.Id);
-        // Two queued steps with the same id both match Peek, so the second can run alongside the
-        // first.
         yield return WaitUntil(() => _queue.Peek() == step.Id);
 
         // The seen check runs only once this step reaches the head, so a duplicate queued behind
@@ -68,6 +69,7 @@ public class TutorialRig : MonoSingleton<TutorialRig> {
     // Call this for step images that show objects in the HUD
     // Position is in HUD camera's screen coordinates
     public IEnumerator DisplayStepForHudItem(TutorialStep step, GameObject hudObj, Vector2 bubbleAnchorScreenPos, TutorialBubble.Alignment bubbleAlignment, bool interruptsDialogs = true) {
+        yield return WaitUntil(() => !_queue.Contains(step.Id));
         _queue.Enqueue(step.Id);
         yield return WaitUntil(() => _queue.Peek() == step.Id);
 

@@ -38,8 +38,12 @@ public class UniformSelectionTable<T> : SelectionTable<T>
 
     protected T Select( T[] entries )
     {
-        // The upper bound is treated as exclusive, since it is used as an index, so an empty array
-        // cannot yield a valid index.
+        // The upper bound is treated as exclusive, since it is used as an index. An empty array
+        // has no entry to pick, so it gives the default, as WeightedSelectionTable does.
+        if ( entries.Length == 0 )
+        {
+            return default( T );
+        }
         var i = GameRnd.InRange( 0, entries.Count() );
 
         return entries[ i ];

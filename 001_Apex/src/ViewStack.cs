@@ -100,7 +100,8 @@ public class ViewStack : BaseScript, IAsyncOp {
         if (closeCurrent) {
             current.Close();
         }
-        else {
+        // A view that could not be added leaves the current one showing.
+        else if (dialog != null) {
             yield return StartCoroutine(current.Hide());
             yield return StartCoroutine(dialog.Display(this));
 
@@ -151,7 +152,7 @@ public class ViewStack : BaseScript, IAsyncOp {
     }
 
     public void Clear() {
-        if (!Done) {
+        if (!Done && _dialogs.Count > 0) {
             // Views below the top are destroyed directly. Only the top view is closed, and it then
             // goes through OnClosed.
             for (int i = _dialogs.Count - 1; i > 0; i--) {

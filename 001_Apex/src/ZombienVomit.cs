@@ -59,11 +59,11 @@ public class ZombienVomit : MeleeWeapon
         vomitInstance.transform.localRotation = Quaternion.Euler(Vector3.zero);
         _vomitInstance = vomitInstance;
 
-        // Infect the target
+        // Infect the target, if it is still alive and within range
         if (_target != null)
         {
             MonoBehaviour monoTarget = _target as MonoBehaviour;
-            if (monoTarget)
+            if (monoTarget && _target.IsAlive() && IsTargetInRange(monoTarget.transform.position))
             {
                 // Destorys the component after Lifetime.
                 Infection infection = monoTarget.gameObject.AddComponent<Infection>();
@@ -74,8 +74,7 @@ public class ZombienVomit : MeleeWeapon
         // Adjust destroy time
         Invoke("DestroyVomit", 2.5f);
 
-        // Called last so the base range and alive checks run after the infection; the infection is
-        // therefore applied even when the target is out of range.
+        // Called last, after the infection, which makes the same range and alive checks.
         base.DoAttackDamage();
     }
 

@@ -98,6 +98,27 @@ public class EngineWorldTests : EngineTest
     }
 
     [Fact]
+    public void AGlowTurnedOffForALowFrameRateStaysOffOnTheNextRun()
+    {
+        Quality.Level = Quality.GameQuality.AUTO;
+        SceneBuilders.Register();
+        Application.LoadLevel(TestScene.Name);
+        EngineLoop.Frames(2);
+        var camera = Camera.main.gameObject;
+        Assert.NotNull(camera.GetComponent<SelectiveGlow>());
+
+        camera.GetComponent<DisableEffects>().Fake = true;
+        Assert.True(EngineLoop.RunUntil(() => camera.GetComponent<SelectiveGlow>() == null, 10f));
+
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        SceneBuilders.Register();
+        Application.LoadLevel(TestScene.Name);
+        EngineLoop.Frames(2);
+        Assert.Null(Camera.main.GetComponent<SelectiveGlow>());
+    }
+
+    [Fact]
     public void DialogManagerPrefabLoadsAsATemplateAndInstantiatesWithItsValuesAndReferences()
     {
         // No DialogManager in the scene: Instance loads the prefab from Resources and instantiates it.

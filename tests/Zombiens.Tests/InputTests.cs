@@ -176,11 +176,45 @@ public class InputTests : EngineTest
         Assert.True(Account.Instance.PrivateData.HasSeenTutorialStep("welcome") && Account.Instance.PrivateData.HasSeenTutorialStep("movement"));
         Assert.True(tutorial.ShouldShow("score_and_money"));
 
+        // A dropped resource's step shows where it has landed, and a step asked for twice shows once.
+        var resource = Resource.GenerateResourceOfType(ResourceType.Wood, new Vector3(0f, 0f, 10f));
+        Assert.True(EngineLoop.RunUntil(() => bubble.TapAnywhereText.gameObject.activeSelf && bubble.Title.Text == tutorial.GetStep("resources").Title, 10f));
+        Assert.Null(resource.GetComponent<Dropper>());
+        ScreenCommands.Press(new[] { "Continue" });
+        Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 1f, 5f));
+        var rig = TutorialRig.Instance;
+        for (int i = 0; i < 2; i++)
+        {
+            rig.StartCoroutine(rig.DisplayStepForWorldItem(tutorial.GetStep("doors"), GameController.Instance.TutorialDoor, false));
+        }
+        Assert.True(EngineLoop.RunUntil(() => bubble.TapAnywhereText.gameObject.activeSelf && bubble.Title.Text == tutorial.GetStep("doors").Title, 5f));
+        ScreenCommands.Press(new[] { "Continue" });
+        Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 1f, 5f));
+        Assert.False(EngineLoop.RunUntil(() => Time.timeScale == 0f, 3f));
+
         foreach (var step in StaticData.TutorialSettings.OrderedSteps.Concat(StaticData.TutorialSettings.UnorderedSteps).Where(s => s.Required))
         {
             tutorial.MarkStepAsSeen(step.Id);
         }
         Assert.True(tutorial.HasSeenTutorial);
         Assert.False(tutorial.ShouldShow("health"));
+    }
+
+    [Fact]
+    public void ARestartWhileATutorialStepShowsStartsTheSessionAgain()
+    {
+        StartSession(GameController.GameMode.TUTORIAL);
+        Assert.True(EngineLoop.RunUntil(() => DialogManager.Instance.CurrentView is MessageDialog && DialogManager.Instance.CurrentView.gameObject.activeSelf, 5f));
+        ScreenCommands.Press(new[] { "Ok" });
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<TutorialBubble>() is TutorialBubble bubble && bubble.TapAnywhereText.gameObject.activeSelf, 10f));
+
+        ScreenCommands.Press(new[] { "Pause" });
+        Assert.True(EngineLoop.RunUntil(() => DialogManager.Instance.CurrentView is PauseDialog, 5f));
+        ScreenCommands.Press(new[] { "Restart" });
+        EngineLoop.Frames(3);
+
+        var input = Assert.Single(Object.FindObjectsOfType<InputHandler>());
+        Assert.NotNull(input.GameCamera);
+        Assert.NotNull(PlayerHero);
     }
 }

@@ -64,10 +64,17 @@ public class LaunchTests : EngineTest
         Assert.True(EngineLoop.RunUntil(() => LocalNotificationService.Scheduled.Count == 7, 10f, true));
         Assert.Equal(Enumerable.Range(1, 7), LocalNotificationService.Scheduled.Select(n => n.Id));
         Assert.InRange(LocalNotificationService.Scheduled.Last().FireTime, DateTime.UtcNow.AddDays(7).AddMinutes(-1), DateTime.UtcNow.AddDays(7));
+        // The login starts the session.
+        Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<LoginController>() is LoginController login && !login.LoadingUI.activeSelf, 10f, true));
+        var started = UnixTimestamp.Now;
 
         // The first day's reminder has been sent while the game was away.
         LocalNotificationRegistry.AddNotification(LocalNotificationRegistry.NotificationType.D1, "Zombiens", "Day one", DateTime.UtcNow.AddMinutes(-1), true);
+        System.Threading.Thread.Sleep(2000);
         EngineLoop.Pause(true);
+        // The session kept for the end event lasted as long as the time since the login.
+        var ended = Json.GetObjectFromJson<Analytics.TrackedEvent>(PlayerPrefs.GetString("Analytics.SessionEndEvent"));
+        Assert.InRange(Convert.ToInt32(ended.Properties["session_length"]), 2, UnixTimestamp.Now - started + 1);
         EngineLoop.Pause(false);
 
         Assert.True(EngineLoop.RunUntil(() => backend.MetricsEvents.Any(e => e.Key == "18_D1" && (string)e.Value["tracking_id"] == PlayerPrefs.GetString("Analytics.TrackingId")), 15f, true));
@@ -77,9 +84,12 @@ public class LaunchTests : EngineTest
     [Fact]
     public void WithTheServerDownTheGameStartsOnItsOwnData()
     {
+        // An earlier download of the zombiens that no longer reads gives way to the bundled file.
+        LocalStorage.Instance.StoreString("download_zombiens", "not a download");
         Launch("http://127.0.0.1:1/");
 
         Assert.Equal(9, DataCache.Find<Hero>().Count);
+        Assert.Equal(6, DataCache.Find<Zombien>().Count);
         Assert.False(LocalStorage.Instance.HasKey("download_heroes"));
         Assert.Equal("1.0.0", PlayerPrefs.GetString("game_installed"));
     }

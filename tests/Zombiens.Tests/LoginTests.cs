@@ -259,6 +259,17 @@ public class LoginTests : EngineTest
     }
 
     [Fact]
+    public void TheFirstLoginOfANewYearStartsTheDailyRecordAgain()
+    {
+        // The last login was late last year, so its day of the year is later than today's.
+        var tracker = Json.GetObjectFromJson<SessionTracker>("{\"_sessions\":[" + (DateTime.UtcNow.DayOfYear + 1) + "]}");
+
+        tracker.RecordNewSession();
+
+        Assert.Equal(DateTime.UtcNow.DayOfYear, tracker.LastRecordedSession);
+    }
+
+    [Fact]
     public void TheProviderFactoryHasAProviderForEveryNetworkTheGameAsksFor()
     {
         foreach (var type in new[] { ProviderType.RENREVEL, ProviderType.Facebook, ProviderType.GAME_CENTER, ProviderType.STEAM_32, ProviderType.Steam })

@@ -76,19 +76,57 @@ public class SessionTests : EngineTest
     }
 
     [Fact]
-    public void AKillGivesCashXpScoreAndLoot()
+    public void AKillInASessionStartedAgainGivesCashXpScoreAndLootScatteredOnTheFloor()
     {
         StartSession();
+        Application.LoadLevel("studio");
+        EngineLoop.Frames(2);
         var grunt = DataCache.Find<Zombien>("grunt");
         grunt.MinLootDrops = grunt.MaxLootDrops = 2;
         var zombien = WaveManager.Instance.SpawnZombien(grunt, PlayerHero.transform.position + new Vector3(0f, 0f, 15f));
+        var fell = Vector3.zero;
 
-        Assert.True(Run(() => !zombien, 30f));
+        Assert.True(Run(() => { fell = zombien ? zombien.transform.position : fell; return !zombien; }, 30f));
 
         Assert.Equal(grunt.Cash, Player.LocalPlayer.Cash);
         Assert.Equal(grunt.Score, Player.LocalPlayer.Score);
         Assert.Equal(grunt.Xp, ((HeroStats) PlayerHero.Stats).XP);
-        Assert.Equal(2, Object.FindObjectsOfType<Resource>().Length);
+        var loot = Object.FindObjectsOfType<Resource>();
+        Assert.Equal(2, loot.Length);
+        Assert.True(Run(() => loot.All(r => !r.GetComponent<Dropper>()), 3f));
+        Assert.All(loot, r => Assert.True(r.transform.parent));
+        Assert.Contains(loot, r => new Vector3(r.transform.position.x - fell.x, 0f, r.transform.position.z - fell.z).magnitude > 4f);
+    }
+
+    [Fact]
+    public void ABulletStopsAtTheFirstOfTwoZombiensItMeetsAtOnce()
+    {
+        StartSession();
+        var grunt = DataCache.Find<Zombien>("grunt");
+        var at = PlayerHero.transform.position + new Vector3(0f, 0f, 15f);
+        var pair = new[] { WaveManager.Instance.SpawnZombien(grunt, at), WaveManager.Instance.SpawnZombien(grunt, at) };
+
+        Assert.True(Run(() => pair.Any(z => z.Stats.Health < grunt.StartingHealth), 10f));
+
+        Assert.Equal(1, pair.Count(z => z.Stats.Health < grunt.StartingHealth));
+    }
+
+    [Fact]
+    public void ACarriersVomitInfectsAHeroInItsReachAndNotOneThatGotAway()
+    {
+        StartSession();
+        var carrier = WaveManager.Instance.SpawnZombien(DataCache.Find<Zombien>("carrier"), PlayerHero.transform.position + new Vector3(0f, 0f, 4f));
+        var animator = carrier.GetComponentInChildren<Animator>();
+        var home = PlayerHero.transform.position;
+
+        Assert.True(Run(() => animator.GetCurrentAnimatorStateInfo(0).nameHash == Animator.StringToHash("Base Layer.Attack"), 10f));
+        PlayerHero.transform.position = home + new Vector3(40f, 0f, 0f);
+        var vomit = carrier.GetComponentInChildren<ZombienVomit>();
+        Assert.True(Run(() => vomit.transform.Find("Vomit(Clone)") != null, 2f));
+        Assert.Null(PlayerHero.GetComponent<Infection>());
+
+        PlayerHero.transform.position = home;
+        Assert.True(Run(() => PlayerHero.GetComponent<Infection>() != null, 5f));
     }
 
     [Fact]
@@ -146,6 +184,16 @@ public class SessionTests : EngineTest
         Assert.Equal(Constants.RoomType.Available, room.Type);
         Assert.Equal(7, Player.LocalPlayer.Cash);
         Assert.Equal(2, HeroManager.Instance.ActiveParty.Length);
+
+        // A hero who dies frees a place in a full party.
+        var party = HeroManager.Instance;
+        foreach (var hero in DataCache.Find<Hero>().ToList().TakeWhile(h => !party.IsPartyFull))
+        {
+            party.AddToParty(hero.Type);
+        }
+        Assert.True(party.IsPartyFull);
+        party.ActiveParty.First(h => !h.IsPlayer).Stats.KillImmediate();
+        Assert.False(party.IsPartyFull);
     }
 
     [Fact]

@@ -87,11 +87,13 @@ public class ViewTests : EngineTest
     }
 
     [Fact]
-    public void ButtonShrinksWhilePressedAndComesBackWhileTimeStandsStill()
+    public void ButtonShrinksWhilePressedAndComesBackStillPulsingWhileTimeStandsStill()
     {
         var button = new GameObject("Pause").AddComponent<UIButton>();
-        button.gameObject.AddComponent<ButtonHandler>();
+        button.Color = new Color(0.4f, 0.4f, 0.4f, 1f);
+        var handler = button.gameObject.AddComponent<ButtonHandler>();
         EngineLoop.Frames(1);
+        handler.PulseButton();
         Time.timeScale = 0;
 
         var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
@@ -105,5 +107,7 @@ public class ViewTests : EngineTest
         Assert.InRange(button.transform.localScale.x, 0.91f, 0.99f);
         EngineLoop.Frames(9);
         Assert.Equal(1f, button.transform.localScale.x, 3);
+        EngineLoop.Frames(30);
+        Assert.InRange(button.Color.r, 0.42f, 0.5f);
     }
 }
