@@ -600,7 +600,7 @@ namespace UnityEngine
             {
                 if (!coroutine.m_done && ReferenceEquals(coroutine.m_owner, owner) && which(coroutine))
                 {
-                    Finish(coroutine);
+                    Finish(coroutine, false);
                 }
             }
         }
@@ -645,7 +645,7 @@ namespace UnityEngine
                 var owner = coroutine.m_owner;
                 if (owner.m_destroyed || !owner.m_gameObject.activeInHierarchy)
                 {
-                    Finish(coroutine);
+                    Finish(coroutine, false);
                     return;
                 }
                 var routine = coroutine.m_stack.Peek();
@@ -657,7 +657,7 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogException(e);
-                    Finish(coroutine);
+                    Finish(coroutine, false);
                     return;
                 }
                 if (coroutine.m_done)
@@ -669,7 +669,7 @@ namespace UnityEngine
                     coroutine.m_stack.Pop();
                     if (coroutine.m_stack.Count == 0)
                     {
-                        Finish(coroutine);
+                        Finish(coroutine, true);
                         return;
                     }
                     continue;
@@ -702,13 +702,17 @@ namespace UnityEngine
             }
         }
 
-        private static void Finish(Coroutine coroutine)
+        /// <summary>
+        /// Ends the coroutine. Only one that ran to its end resumes the coroutines waiting on it: one
+        /// stopped, left with its object, or ended by an exception leaves them waiting, as in Unity.
+        /// </summary>
+        private static void Finish(Coroutine coroutine, bool completed)
         {
             coroutine.m_done = true;
             coroutine.m_stack.Clear();
             foreach (var waiter in coroutine.m_waiters.ToArray())
             {
-                if (!waiter.m_done && waiter.m_wait == coroutine)
+                if (completed && !waiter.m_done && waiter.m_wait == coroutine)
                 {
                     Step(waiter);
                 }
