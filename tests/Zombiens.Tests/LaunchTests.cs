@@ -60,12 +60,13 @@ public class LaunchTests : EngineTest
         var backend = App.Services.GetRequiredService<Server.Backend>();
         Account.Reset();
         LocalNotificationService.Scheduled.Clear();
+        AccountManager.ScheduledSavesEnabled = false;
         Launch(Url);
         Assert.True(EngineLoop.RunUntil(() => LocalNotificationService.Scheduled.Count == 7, 10f, true));
         Assert.Equal(Enumerable.Range(1, 7), LocalNotificationService.Scheduled.Select(n => n.Id));
         Assert.InRange(LocalNotificationService.Scheduled.Last().FireTime, DateTime.UtcNow.AddDays(7).AddMinutes(-1), DateTime.UtcNow.AddDays(7));
-        // The login starts the session.
-        Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<LoginController>() is LoginController login && !login.LoadingUI.activeSelf, 10f, true));
+        // The login starts the session, and then turns the scheduled saves on.
+        Assert.True(EngineLoop.RunUntil(() => AccountManager.ScheduledSavesEnabled, 10f, true));
         var started = UnixTimestamp.Now;
 
         // The first day's reminder has been sent while the game was away.
@@ -74,7 +75,7 @@ public class LaunchTests : EngineTest
         EngineLoop.Pause(true);
         // The session kept for the end event lasted as long as the time since the login.
         var ended = Json.GetObjectFromJson<Analytics.TrackedEvent>(PlayerPrefs.GetString("Analytics.SessionEndEvent"));
-        Assert.InRange(Convert.ToInt32(ended.Properties["session_length"]), 2, UnixTimestamp.Now - started + 1);
+        Assert.InRange(Convert.ToInt32(ended.Properties["session_length"]), UnixTimestamp.Now - started, UnixTimestamp.Now - started + 1);
         EngineLoop.Pause(false);
 
         Assert.True(EngineLoop.RunUntil(() => backend.MetricsEvents.Any(e => e.Key == "18_D1" && (string)e.Value["tracking_id"] == PlayerPrefs.GetString("Analytics.TrackingId")), 15f, true));
