@@ -79,6 +79,7 @@ public class SessionTests : EngineTest
     public void AKillInASessionStartedAgainGivesCashXpScoreAndLootScatteredOnTheFloor()
     {
         StartSession();
+        // Loaded again, as the Pause dialog's Restart loads it.
         Application.LoadLevel("studio");
         EngineLoop.Frames(2);
         var grunt = DataCache.Find<Zombien>("grunt");
