@@ -616,12 +616,7 @@ public class ObjectPool : MonoBehaviour {
         // At most about 50 ms of real time for creations in one frame before yielding.
         var slicer = new TimeSlicer(0.05f);
 		while (count > 0) {
-			// ReturnToPool accepts a null from an unknown name and returns false for it; an instance
-			// it refuses (the queue is full) is destroyed.
-			var instance = InstantiateFromRegistry(name);
-			if (!ReturnToPool(instance)) {
-				Destroy(instance);
-			}
+			PoolNewInstance(name);
 			count--;
 			
 			if (slicer.CheckAndReset()) {
@@ -632,11 +627,17 @@ public class ObjectPool : MonoBehaviour {
 	
 	private void PopulatePool(string name, int count) {			
 		while (count > 0) {
-			var instance = InstantiateFromRegistry(name);
-			if (!ReturnToPool(instance)) {
-				Destroy(instance);
-			}
+			PoolNewInstance(name);
 			count--;
+		}
+	}
+
+	private void PoolNewInstance(string name) {
+		// ReturnToPool accepts a null from an unknown name and returns false for it; an instance
+		// it refuses (the queue is full) is destroyed.
+		var instance = InstantiateFromRegistry(name);
+		if (!ReturnToPool(instance)) {
+			Destroy(instance);
 		}
 	}
 	#endregion
