@@ -47,8 +47,7 @@ namespace ClientSDK.Renrevel {
       private static DataCacheEntry<T> _instance;
       public static DataCacheEntry<T> Instance {
         get { 
-          var instance = _instance ?? (_instance = new DataCacheEntry<T>());
-          return instance;
+          return _instance ?? (_instance = new DataCacheEntry<T>());
         }
       }
     }

@@ -298,7 +298,7 @@ namespace ClientSDK.Renrevel
 			Action<APIError> errorCallback)
 		{
 			// Make the request
-			return Connection.GetObject<GetBlobResponse>("shared_blobs/"+id, (Dictionary<string, string>)null, authToken, callback, errorCallback, null);
+			return Connection.GetObject<GetBlobResponse>("shared_blobs/"+id, null, authToken, callback, errorCallback, null);
 		}
 
 		/// <summary>

@@ -14,9 +14,7 @@ namespace ClientSDK.Utils
 			StreamWriter streamWriter = new StreamWriter(gzipStream, Encoding.UTF8);
 			streamWriter.Write(data);
 			streamWriter.Close();
-			byte[] inArray = memoryStream.ToArray();
-			string result = Convert.ToBase64String(inArray);
-			return result;
+			return Convert.ToBase64String(memoryStream.ToArray());
 		}
 
 		public static string Decompress(string data)
@@ -24,8 +22,7 @@ namespace ClientSDK.Utils
 			byte[] buffer = Convert.FromBase64String(data);
 			GZipStream gzipStream = new GZipStream(new MemoryStream(buffer), CompressionMode.Decompress);
 			StreamReader streamReader = new StreamReader(gzipStream, Encoding.UTF8);
-			string result = streamReader.ReadToEnd();
-			return result;
+			return streamReader.ReadToEnd();
 		}
 	}
 }

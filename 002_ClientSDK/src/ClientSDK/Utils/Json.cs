@@ -12,8 +12,7 @@ namespace ClientSDK.Utils
 			{
 				TypeHintName = "__type"
 			};
-			JsonReader jsonReader = new JsonReader(json, settings);
-			return jsonReader.Deserialize<T>();
+			return new JsonReader(json, settings).Deserialize<T>();
 		}
 
 		public static Dictionary<TKey, TValue> GetDictionaryFromJson<TKey, TValue>(string json, bool useTypeHint = true)
