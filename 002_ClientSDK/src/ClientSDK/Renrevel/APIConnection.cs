@@ -445,12 +445,12 @@ namespace ClientSDK.Renrevel
 
             var enc = new UTF8Encoding();
 
-            var encodedHashBytes = enc.GetBytes(canonicalData);
+            var encodedDataBytes = enc.GetBytes(canonicalData);
             var encodedSecretBytes = enc.GetBytes(Config.SecretId);
             // HMAC-SHA256 keyed with the UTF-8 bytes of SecretId. The Base64 result goes into the
             // Authorization header together with AccessId.
             var hmac = new HMACSHA256(encodedSecretBytes);
-            byte[] hashcode = hmac.ComputeHash(encodedHashBytes);
+            byte[] hashcode = hmac.ComputeHash(encodedDataBytes);
             string hash = Convert.ToBase64String(hashcode);
 
             result.Add("Authorization:CHAOS " + Config.AccessId + ":" + hash);

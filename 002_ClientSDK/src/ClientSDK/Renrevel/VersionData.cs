@@ -29,18 +29,18 @@ namespace ClientSDK.Renrevel
 			}
 
 			// Parse the version string
-			string[] versions = versionString.Split('.');
+			string[] parts = versionString.Split('.');
 
 			// Set the major version
-			Major = int.Parse(versions[0]);
+			Major = int.Parse(parts[0]);
 
 			// If the version is bigger than 1 then the minor version is set
-			if (versions.Length > 1)
-				Minor = int.Parse(versions[1]);
+			if (parts.Length > 1)
+				Minor = int.Parse(parts[1]);
 
 			// If the version length is bigger than 2 then the revision is set
-			if (versions.Length > 2)
-				Revision = int.Parse(versions[2]);
+			if (parts.Length > 2)
+				Revision = int.Parse(parts[2]);
 		}
 
 		// Accessors
@@ -57,17 +57,16 @@ namespace ClientSDK.Renrevel
 		// Compares equality to major only
 		public int CompareToMajor(VersionData versionData)
 		{
-			int version = Major.CompareTo(versionData.Major);
-			return version;
+			return Major.CompareTo(versionData.Major);
 		}
 
 		// Compares equality to major and minor
 		public int CompareToMinor(VersionData versionData)
 		{
-			int version = Major.CompareTo(versionData.Major);
-			if (version == 0)
-				version = Minor.CompareTo(versionData.Minor);
-			return version;
+			int comparison = Major.CompareTo(versionData.Major);
+			if (comparison == 0)
+				comparison = Minor.CompareTo(versionData.Minor);
+			return comparison;
 		}
 
 		// Compares equality to major and minor and revision
@@ -75,16 +74,16 @@ namespace ClientSDK.Renrevel
 		{
 			// Parts are compared as numbers in order, so 1.10.0 is newer than 1.9.5 because 10 >
 			// 9. A plain string compare would order them the other way.
-			int version = Major.CompareTo(versionData.Major);
-			if (version == 0)
-				version = Minor.CompareTo(versionData.Minor);
-			if (version == 0)
-				version = Revision.CompareTo(versionData.Revision);
-			return version;
+			int comparison = Major.CompareTo(versionData.Major);
+			if (comparison == 0)
+				comparison = Minor.CompareTo(versionData.Minor);
+			if (comparison == 0)
+				comparison = Revision.CompareTo(versionData.Revision);
+			return comparison;
 		}
 
 		/// <summary>
-		/// JsonValue makes JsonFx write the version as its full three-part string, which the string
+		/// JsonValue makes JsonFx write the comparison as its full three-part string, which the string
 		/// constructor can read back.
 		/// </summary>
 		[JsonValue]
