@@ -33,7 +33,7 @@ public class AchievementsDialog : BaseView<bool, bool>
         List.RepositionItems();
 
         // Percentage is floored, so 2 of 3 shows 66%. With no achievements it shows 0%.
-        Completion.Text = unlocked + "/" + log.Achievements.Count + " Completed (" + (log.Achievements.Count == 0 ? 0 : Mathf.FloorToInt((float)unlocked / (float)log.Achievements.Count * 100f)) + "%)";
+        Completion.Text = unlocked + "/" + log.Achievements.Count + " Completed (" + (log.Achievements.Count == 0 ? 0 : Mathf.FloorToInt((float)unlocked / log.Achievements.Count * 100f)) + "%)";
     }
 
     public override void WillDestroy()

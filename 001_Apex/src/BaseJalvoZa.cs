@@ -284,7 +284,7 @@ public abstract class BaseJalvoZa<TServerMessage, TAccount> : BaseScript
 
                     // 409 means this network identity belongs to another account; the conflict
                     // handler decides whether to switch.
-                    if((int)error.StatusCode == 409) // conflict
+                    if(error.StatusCode == System.Net.HttpStatusCode.Conflict)
                         hasConflict = true;
                 }));
         }

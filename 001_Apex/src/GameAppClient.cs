@@ -65,7 +65,7 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
 
     public IAsyncOp GetScores(string leaderboardId, LeaderboardFilter filter = LeaderboardFilter.global)
     {
-        var req = GetScores(Account.Instance.AuthToken, leaderboardId, filter, response =>
+        return GetScores(Account.Instance.AuthToken, leaderboardId, filter, response =>
             {
                 Logger.Log("GetScores Success!");
                 // The dictionary is created lazily on the first successful response and stays null
@@ -86,8 +86,6 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
             {
                 Logger.Log("GetScores Failure: " + error.Message);
             });
-
-        return req;
     }
 
     public override IAsyncOp ReportScore(string leaderboardId, int score)

@@ -81,7 +81,7 @@ public class HeroManager : MonoSingleton<HeroManager>
 
     public bool IsPartyFull
     {
-        get { return ( _partyMembers.Count >= 4 ); }
+        get { return ( _partyMembers.Count >= Constants.MAX_PARTY_SIZE ); }
     }
 
     public bool InParty( HeroBase hero ) 

@@ -242,7 +242,7 @@ public class LoginController : BaseScript
 
     public void SurvivalLeaderboards()
     {
-        var dialog = DialogManager.Instance.Display<string, bool>(DialogManagerViews.LEADERBOARDS_DIALOG, "survival");
+        DialogManager.Instance.Display<string, bool>(DialogManagerViews.LEADERBOARDS_DIALOG, "survival");
         SoundManager.PlaySFX("General_Menu_Button_Positive");
     }
 
@@ -251,13 +251,13 @@ public class LoginController : BaseScript
         DateTime today = DateUtils.ServerTime;
         string id = (today.Year * (today.DayOfYear + 1)).ToString();
 
-        var dialog = DialogManager.Instance.Display<string, bool>(DialogManagerViews.LEADERBOARDS_DIALOG, id);
+        DialogManager.Instance.Display<string, bool>(DialogManagerViews.LEADERBOARDS_DIALOG, id);
         SoundManager.PlaySFX("General_Menu_Button_Positive");
     }
 
     public void Achievements()
     {
-        var dialog = DialogManager.Instance.Display<bool, bool>(DialogManagerViews.ACHIEVEMENTS_DIALOG, true);
+        DialogManager.Instance.Display<bool, bool>(DialogManagerViews.ACHIEVEMENTS_DIALOG, true);
         SoundManager.PlaySFX("General_Menu_Button_Positive");
     }
     
@@ -269,7 +269,7 @@ public class LoginController : BaseScript
 
     public void Stats()
     {
-        var dialog = DialogManager.Instance.Display<bool, bool>(DialogManagerViews.STATS_DIALOG, true);
+        DialogManager.Instance.Display<bool, bool>(DialogManagerViews.STATS_DIALOG, true);
         SoundManager.PlaySFX("General_Menu_Button_Positive");
     }
 
@@ -279,7 +279,7 @@ public class LoginController : BaseScript
         data.Id = string.Empty;
         data.Type = ZombienInfoDialog.DialogType.ZOMBIEN;
 
-        var dialog = DialogManager.Instance.Display<ZombienInfoDialog.CharacterInfoData, string>(DialogManagerViews.ZOMBIEN_INFO_DIALOG, data);
+        DialogManager.Instance.Display<ZombienInfoDialog.CharacterInfoData, string>(DialogManagerViews.ZOMBIEN_INFO_DIALOG, data);
         SoundManager.PlaySFX("General_Menu_Button_Positive");
     }
 

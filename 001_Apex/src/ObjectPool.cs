@@ -485,8 +485,7 @@ public class ObjectPool : MonoBehaviour {
 				_pool.TryGetValue(item.Prefab.name, out queue);
 
 				while (queue != null && queue.Count > 0) {
-					var temp = queue.Dequeue();
-					Destroy(temp);
+					Destroy(queue.Dequeue());
 				}
 			}
 		}

@@ -207,7 +207,7 @@ public class Projectile : BaseScript
         }
         else
         {
-            IAttackable go_iAttackable = (IAttackable)go.GetInterface<IAttackable>();
+            IAttackable go_iAttackable = go.GetInterface<IAttackable>();
 
             if (go_iAttackable == null)
             {
@@ -246,7 +246,7 @@ public class Projectile : BaseScript
 
         foreach (Collider aoeEnemy in aoeEnemies)
         {
-            IAttackable aoeEnemyAttackable = (IAttackable)aoeEnemy.gameObject.GetInterface<IAttackable>();
+            IAttackable aoeEnemyAttackable = aoeEnemy.gameObject.GetInterface<IAttackable>();
 
             if (aoeEnemyAttackable != null && aoeEnemyAttackable != hitTarget)
             {

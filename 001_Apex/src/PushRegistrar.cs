@@ -96,8 +96,7 @@ public class PushRegistrar : BaseScript
 	 */
     private string GetDeviceIdPrefix()
     {
-        string result = AppController.BuildSettings.IsAmazonBuild ? "adm" : "gcm";
-        return result;
+        return AppController.BuildSettings.IsAmazonBuild ? "adm" : "gcm";
     }
 
     private void ProcessNotificationValues(IDictionary values, bool autoLoad)

@@ -72,6 +72,6 @@ public class SoundManagerProxy : BaseScript
 		}
 		// Music starts at its 0.4 cap, effects at full volume.
 		MusicVolume = kMusicVolumeMax;
-		SFXVolume = 1f;
+		SFXVolume = kEffectVolumeMax;
 	}
 }

@@ -94,7 +94,7 @@ public partial class StaticData : BaseScript
 		List<ItemSpec> returnItems = new List<ItemSpec>();
 		foreach ( T itemSpec in itemSpecs )
 		{
-			returnItems.Add( itemSpec as ItemSpec );
+			returnItems.Add( itemSpec );
 		}
 
 		return returnItems;
@@ -218,8 +218,7 @@ public partial class StaticData : BaseScript
 				var textAsset = (TextAsset)Resources.Load( resourcePath, typeof( TextAsset ) );
 				if ( textAsset != null )
 				{
-					string convert = textAsset.text;
-					returnVal = Json.GetObjectFromJson<T>( convert );
+					returnVal = Json.GetObjectFromJson<T>( textAsset.text );
 				}
 			}
 		}

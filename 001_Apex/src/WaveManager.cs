@@ -97,8 +97,7 @@ public class WaveManager : MonoSingleton<WaveManager> {
 
         _models = models;
 
-        GameObject zombienContainer = new GameObject("Zombiens");
-        _zombienContainer = zombienContainer.transform;
+        _zombienContainer = new GameObject("Zombiens").transform;
         _zombienContainer.parent = transform;
         _zombienContainer.localPosition = Vector3.zero;
 
