@@ -82,8 +82,8 @@ public class Defense : Craftable, IAttackable, IInteractable
 
     public void TakeDamage(Weapon weapon)
     {
-        bool killingBlow;
-        Damage(weapon.GetDamage(out killingBlow));
+        bool critical;
+        Damage(weapon.GetDamage(out critical));
     }
 
     public void TakeDamage(Projectile projectile, float damage)

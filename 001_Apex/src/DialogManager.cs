@@ -13,14 +13,14 @@ public class DialogManager : ViewManager {
             if (s_instance==null) {
                 // The first existing instance is used, even when duplicates are logged. If none
                 // exists, one is loaded from Resources.
-                DialogManager[] atms = FindObjectsOfType<DialogManager>();
+                DialogManager[] instances = FindObjectsOfType<DialogManager>();
 
-                if (atms.Length>1) {
+                if (instances.Length>1) {
                     Debug.LogError("More than one instance of DialogManager was found!!");
                 }
 
-                if (atms.Length>0) {
-                    s_instance = atms[0];
+                if (instances.Length>0) {
+                    s_instance = instances[0];
                 }
                 else {
                     GameObject prefab = Resources.Load<GameObject>("Prefabs/Dialog Manager");

@@ -82,12 +82,12 @@ public class DisableEffects : MonoBehaviour
 	{
 		// Changing shared materials changes the material assets, so every renderer using them is
 		// affected.
-		foreach( Renderer components in UnityEngine.Object.FindObjectsOfType<Renderer>() )
+		foreach( Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>() )
 		{
 			List<Material> materials = new List<Material>();
-			for( int i = 0; i < components.sharedMaterials.Length; ++i )
+			for( int i = 0; i < renderer.sharedMaterials.Length; ++i )
 			{
-				Material material = components.sharedMaterials[i];
+				Material material = renderer.sharedMaterials[i];
 				if( material == null || material.shader == null ){
 					continue;
 				}else if( material.shader.name == "Heathen/Glow/Mobile/Diffuse" )
@@ -98,7 +98,7 @@ public class DisableEffects : MonoBehaviour
 				}
 				materials.Add(material);
 			}
-			components.sharedMaterials = materials.ToArray();
+			renderer.sharedMaterials = materials.ToArray();
 		}
 	}
 
@@ -201,12 +201,12 @@ public class DisableEffects : MonoBehaviour
 	{
 		if(feature == "SelectiveGlow")
 		{
-			foreach( Renderer components in UnityEngine.Object.FindObjectsOfType<Renderer>() )
+			foreach( Renderer renderer in UnityEngine.Object.FindObjectsOfType<Renderer>() )
 			{
 				List<Material> materials = new List<Material>();
-				for( int i = 0; i < components.sharedMaterials.Length; ++i )
+				for( int i = 0; i < renderer.sharedMaterials.Length; ++i )
 				{
-					Material material = components.sharedMaterials[i];
+					Material material = renderer.sharedMaterials[i];
 					if( material == null || material.shader == null ){
 						continue;
 					}else if( material.shader.name == "Heathen/Glow/Mobile/Diffuse" )
@@ -217,7 +217,7 @@ public class DisableEffects : MonoBehaviour
 					}
 					materials.Add(material);
 				}
-				components.sharedMaterials = materials.ToArray();
+				renderer.sharedMaterials = materials.ToArray();
 			}
 		}
 		

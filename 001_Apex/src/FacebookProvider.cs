@@ -253,10 +253,10 @@ public class FacebookProvider : AuthProviderBase {
 
 		// Builds the achievement page address from the asset server and the last dot-separated
 		// part of the Id, so "a.b.kill_ten" gives "html/achievements/kill_ten.html".
-		string achieveDetailId = string.Format("{0}html/achievements/{1}.html", 
+		string achievementUrl = string.Format("{0}html/achievements/{1}.html", 
 		                                       BaseJalvoZa<ServerMessage, Account>.AssetServer,
 		                                       spec.Id.Split('.').Last());
-		Logger.Log("ReportProgress URL: " + achieveDetailId);
+		Logger.Log("ReportProgress URL: " + achievementUrl);
 		
 		// Only unlocked potentially publishes to news feed.
 		if (FB.IsLoggedIn && unlocked) {
@@ -275,7 +275,7 @@ public class FacebookProvider : AuthProviderBase {
                     }
                 }, new Dictionary<string, string>
                 {
-                    {"achievement", achieveDetailId}
+                    {"achievement", achievementUrl}
                 });
             }
 		}

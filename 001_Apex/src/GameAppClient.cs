@@ -54,7 +54,7 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
         return base.AcceptMessages(request, Account.Instance.AuthToken, OnAcceptedMessages);
     }
 
-    public void OnAcceptedMessages(Responses.AcceptMessagesResponse request)
+    public void OnAcceptedMessages(Responses.AcceptMessagesResponse response)
     {
         
     }
@@ -164,29 +164,29 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
 
     private void StorePendingScore(string leaderboardId, int score)
     {
-        var scoresJson = new Dictionary<string, int[]>();
+        var pendingScores = new Dictionary<string, int[]>();
 
         if (LocalStorage.Instance.HasKey(PENDING_SCORES_KEY))
         {
-            scoresJson = LocalStorage.Instance.LoadObject<Dictionary<string, int[]>>(PENDING_SCORES_KEY);
+            pendingScores = LocalStorage.Instance.LoadObject<Dictionary<string, int[]>>(PENDING_SCORES_KEY);
         }
 
         // A stored value that loads as null is treated as an empty queue.
-        if (scoresJson == null)
-            scoresJson = new Dictionary<string, int[]>();
+        if (pendingScores == null)
+            pendingScores = new Dictionary<string, int[]>();
 
         var scoreList = new List<int>();
         // The score is appended to that board's existing queue, so repeated failures pile up in
         // order.
-        if(scoresJson.ContainsKey(leaderboardId) && scoresJson[leaderboardId] != null)
+        if(pendingScores.ContainsKey(leaderboardId) && pendingScores[leaderboardId] != null)
         {
-            scoreList = scoresJson[leaderboardId].ToList();
+            scoreList = pendingScores[leaderboardId].ToList();
         }
         scoreList.Add(score);
 
-        scoresJson[leaderboardId] = scoreList.ToArray();
+        pendingScores[leaderboardId] = scoreList.ToArray();
 
-        LocalStorage.Instance.StoreObject(PENDING_SCORES_KEY, scoresJson);
+        LocalStorage.Instance.StoreObject(PENDING_SCORES_KEY, pendingScores);
     }
 
     /// <summary>
@@ -195,14 +195,14 @@ public class GameAppClient : ApplicationClient<ServerMessage, Account, FriendDat
     /// </summary>
     private Dictionary<string,int[]> GetPendingScores()
     {
-        var scoresJson = new Dictionary<string, int[]>();
+        var pendingScores = new Dictionary<string, int[]>();
 
         if (LocalStorage.Instance.HasKey(PENDING_SCORES_KEY))
         {
-            scoresJson = LocalStorage.Instance.LoadObject<Dictionary<string, int[]>>(PENDING_SCORES_KEY);
+            pendingScores = LocalStorage.Instance.LoadObject<Dictionary<string, int[]>>(PENDING_SCORES_KEY);
         }
 
-        return scoresJson;
+        return pendingScores;
     }
 
     private void ClearPendingScores()

@@ -38,10 +38,10 @@ public class LoginController : BaseScript
 
     public void Awake()
     {
-        bool musicOn = (PlayerPrefs.GetInt("zombiensSoundFxOn", 1) == 1);
-        SoundManager.MuteSFX(!musicOn);
+        bool soundFxOn = (PlayerPrefs.GetInt("zombiensSoundFxOn", 1) == 1);
+        SoundManager.MuteSFX(!soundFxOn);
 
-        musicOn = (PlayerPrefs.GetInt("zombiensMusicOn", 1) == 1);
+        bool musicOn = (PlayerPrefs.GetInt("zombiensMusicOn", 1) == 1);
         SoundManager.MuteMusic(!musicOn);
 
         ScreenSizeMonitor.OnScreenSizeChanged += OnScreenSizeChanged;

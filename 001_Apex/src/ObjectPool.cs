@@ -527,14 +527,14 @@ public class ObjectPool : MonoBehaviour {
 	
 	public GameObject Instantiate(string name, Transform parent, Vector3 worldPos = default(Vector3)) {
 		GameObject instance = null;
-		Queue<GameObject> go = null;
+		Queue<GameObject> queue = null;
 		
 		// An empty or missing queue falls back to creating a new instance, if the name is
 		// registered.
-		_pool.TryGetValue(name, out go);
+		_pool.TryGetValue(name, out queue);
 		
-		if (go != null && go.Count > 0) {
-			instance = go.Dequeue();
+		if (queue != null && queue.Count > 0) {
+			instance = queue.Dequeue();
 		} else {
 			instance = InstantiateFromRegistry(name);
 		}

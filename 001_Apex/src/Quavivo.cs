@@ -37,7 +37,7 @@ public class Quavivo : MonoBehaviour {
         // The support hero follows the player, so the player must be spawned first.
         supportChar.GetComponent<Brain>().SupportEntity = playerChar;
 
-        SpawnRandomZombie("Grunt", new Vector3(-12.5f, 0f, 0f));
+        SpawnZombie("Grunt", new Vector3(-12.5f, 0f, 0f));
     }
 
 	// Update is called once per frame
@@ -52,7 +52,7 @@ public class Quavivo : MonoBehaviour {
         }
 	}
 
-    void SpawnRandomZombie(string name, Vector3 position)
+    void SpawnZombie(string name, Vector3 position)
     {
         ZombienBase zombien = MonoSingleton<WaveManager>.Instance.SpawnZombien(name);
         zombien.transform.position = position;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using c2 = Constants;
-
 /// <summary>
 /// Room types are set by Init; a Locked room becomes Available when any of its doors opens.
 /// </summary>
@@ -29,17 +27,17 @@ public class Room : BaseScript
 
     private GameObject[] _props;
     
-    private c2.RoomType _type;
+    private Constants.RoomType _type;
     private int _waveAvailable;
 
-    public c2.RoomType Type { get { return _type; } }
+    public Constants.RoomType Type { get { return _type; } }
     public int WaveAvailable { get { return _waveAvailable; } }
 
     /// <summary>
     /// Registers with each door and subscribes to its Opened event, so Init should run only once
     /// per room.
     /// </summary>
-    public void Init(c2.RoomType type, int waveAvailable = -1)
+    public void Init(Constants.RoomType type, int waveAvailable = -1)
     {
         _type = type;
         _waveAvailable = waveAvailable;
@@ -53,14 +51,14 @@ public class Room : BaseScript
         if (Ceiling)
         {
             // The ceiling covers every room that is not yet Available.
-            Ceiling.SetActive(type != c2.RoomType.Available);
+            Ceiling.SetActive(type != Constants.RoomType.Available);
         }
 
-        if (type == c2.RoomType.Unavailable)
+        if (type == Constants.RoomType.Unavailable)
         {
 
         }
-        else if (type == c2.RoomType.Locked)
+        else if (type == Constants.RoomType.Locked)
         {
 
         }
@@ -109,9 +107,9 @@ public class Room : BaseScript
     {
         // Only a Locked room unlocks here, so a room that is already Available ignores further
         // door openings.
-        if (_type == c2.RoomType.Locked)
+        if (_type == Constants.RoomType.Locked)
         {
-            _type = c2.RoomType.Available;
+            _type = Constants.RoomType.Available;
             if (PropsContainer)
             {
                 PropsContainer.SetActive(true);
@@ -137,7 +135,7 @@ public class Room : BaseScript
                         // A shared door opens only when every room it joins is Available.
                         foreach (Room r in d.Rooms)
                         {
-                            if (r.Type != c2.RoomType.Available)
+                            if (r.Type != Constants.RoomType.Available)
                             {
                                 shouldOpen = false;
                                 break;

@@ -40,14 +40,14 @@ public class ShotgunSurprise : Defense
             ZombienBase z = c.gameObject.GetComponent<ZombienBase>();
             if(z)
             {
-                bool noClosest = (closest == null);
+                bool isNewClosest = (closest == null);
                 Vector3 closestPoint = c.ClosestPointOnBounds(transform.position);
                 float dist = Vector3.Distance(closestPoint, transform.position);
                 // The first zombie found is always taken; later ones replace it only when strictly
                 // closer.
-                if(!noClosest && dist < closestDist) noClosest = true;
+                if(!isNewClosest && dist < closestDist) isNewClosest = true;
 
-                if(noClosest)
+                if(isNewClosest)
                 {
                     closest = c;
                     closestDist = dist;

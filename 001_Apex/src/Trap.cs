@@ -116,7 +116,7 @@ public class Trap : Craftable, IInteractable
         // through OnTriggerEnter.
         if (CanTrigger() && TrapSpec.ManuallyTrigger)
         {
-            OnTriggeredCo(null);
+            OnTriggered(null);
             return true;
         }
         return false;
@@ -140,7 +140,7 @@ public class Trap : Craftable, IInteractable
             ZombienBase entity = c.gameObject.GetComponent<ZombienBase>();
             if (entity != null && entity.IsAlive())
             {
-                OnTriggeredCo(entity);
+                OnTriggered(entity);
             }
         }
     }
@@ -152,7 +152,7 @@ public class Trap : Craftable, IInteractable
         return !_active && Placed && _crafted;
     }
 
-    private void OnTriggeredCo(ZombienBase entity)
+    private void OnTriggered(ZombienBase entity)
     {
         _tripper = entity;
         _active = true;

@@ -44,19 +44,19 @@ public class TutorialBubble : MonoBehaviour
 		if (manager)
 		{
 			// Need to remove and add the camera to get it to render on top
-			int currentDepth = -1;
+			int cameraIndex = -1;
 			for (int i = 0; i < manager.uiCameras.Length; ++i)
 			{
 				if (manager.uiCameras[i].camera == BubbleCamera)
 				{
-					currentDepth = i;
+					cameraIndex = i;
 					break;
 				}
 			}
 
-			if (currentDepth >= 0)
+			if (cameraIndex >= 0)
 			{
-				manager.RemoveCamera(currentDepth);
+				manager.RemoveCamera(cameraIndex);
 			}
 
 			manager.AddCamera(BubbleCamera, BubbleCamera.cullingMask, float.PositiveInfinity);
