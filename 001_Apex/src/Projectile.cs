@@ -253,8 +253,8 @@ public class Projectile : BaseScript
                 float aoeDamage = damage;
 
                 // Reduce the splash damage based on the distance of the projectile to the enemy.
-                Vector3 focusY = new Vector3(1f, 0f, 1f);
-                float distance = Vector3.Distance(transform.position.GetScaled(focusY), aoeEnemyAttackable.transform.position.GetScaled(focusY));
+                Vector3 ignoreY = new Vector3(1f, 0f, 1f);
+                float distance = Vector3.Distance(transform.position.GetScaled(ignoreY), aoeEnemyAttackable.transform.position.GetScaled(ignoreY));
                 // Damage falls off linearly: with damage 40 and radius 10, a target 4 units away
                 // takes 40 * 0.6 = 24; at the radius or beyond it takes 0.
                 aoeDamage *= (1f - Mathf.Clamp01(distance / AoeRadius));
